@@ -23,6 +23,7 @@ using Xamarin.AndroidDesigner.Diagnostics;
 using Xamarin.AndroidDesigner.IO;
 using Xamarin.AndroidDesigner.Xml;
 using Xamarin.Designer;
+using ITextBuffer = Microsoft.VisualStudio.Text.ITextBuffer;
 
 namespace Xamarin.AndroidDesigner.Editor
 {

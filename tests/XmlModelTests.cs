@@ -1,0 +1,68 @@
+/*
+ * The XML base: the parser keeps every character of its input and gives exact spans, and the
+ * element model types attributes by namespace and edits the buffer through transactions.
+ */
+using System.Linq;
+using Microsoft.Language.Xml;
+using Xamarin.AndroidDesigner.Editor;
+using Xamarin.AndroidDesigner.Xml;
+using Xunit;
+
+namespace AndroidLayoutEditor.Tests
+{
+	public class XmlModelTests
+	{
+		[Fact]
+		public void ParserRoundTripsTextAndGivesAttributeSpans ()
+		{
+			var text = "<?xml version=\"1.0\"?>\n<!-- c --><a x:b = 'v&amp;' >text<c/><![CDATA[<d>]]></a>\n";
+			var document = Parser.ParseText (text);
+
+			Assert.Equal (text, document.ToFullString ());
+			var attribute = document.RootSyntax.Attributes.Single ();
+			Assert.Equal ("x:b", attribute.Name);
+			Assert.Equal (text.IndexOf ("x:b"), attribute.NameNode.SpanStart);
+			Assert.Equal ("x:b = 'v&amp;'".Length, attribute.Width);
+			Assert.Equal ("v&amp;", attribute.Value);
+			Assert.Equal ("c", document.RootSyntax.Elements.Single ().Name);
+		}
+
+		[Fact]
+		public void MalformedInputStillGivesATreeOfAllItsText ()
+		{
+			var text = "<a b=\"1\"><c d=\n</a";
+			var document = Parser.ParseText (text);
+
+			Assert.Equal (text, document.ToFullString ());
+			Assert.Equal ("c", document.RootSyntax.Elements.Single ().Name);
+		}
+
+		[Fact]
+		public void AttributeTypeFollowsTheNamespaceNotThePrefix ()
+		{
+			var project = new TestProject (("res/layout/main.xml", "<a xmlns:x=\"http://schemas.android.com/apk/res/android\" xmlns:android=\"urn:other\" x:id=\"1\" android:id=\"2\" id=\"3\"><b x:text=\"4\"/></a>"));
+			var root = project.Open ("res/layout/main.xml").GetAndroidXmlDocument ().Root;
+
+			Assert.Equal ("1", root.GetAndroidAttributeValue ("id"));
+			Assert.Equal (new [] { AttributeType.Xmlns, AttributeType.Xmlns, AttributeType.Android, AttributeType.Unknown, AttributeType.Untyped }, root.Attributes ().Select (a => a.Type));
+			Assert.Equal ("4", root.Elements ().Single ().GetAndroidAttributeValue ("text"));
+		}
+
+		[Fact]
+		public void TransactionEditsTheBufferAndDeclaresAMissingNamespace ()
+		{
+			var project = new TestProject (("res/layout/main.xml", "<a>\n  <b id=\"x\" tools:old=\"1\"/>\n</a>"));
+			var buffer = project.Open ("res/layout/main.xml");
+			var document = buffer.GetAndroidXmlDocument ();
+
+			AndroidXmlTransaction.Create ()
+				.SetAndroidAttributeValue ("id", "a<b")
+				.SetAttributeValue (AttributeType.Untyped, "id", null)
+				.SetName ("c")
+				.Run (document.Root.Elements ().Single ());
+
+			Assert.Equal ("<a xmlns:android=\"http://schemas.android.com/apk/res/android\">\n  <c tools:old=\"1\" android:id=\"a&lt;b\"/>\n</a>", buffer.CurrentSnapshot.GetText ());
+			Assert.Equal ("a<b", document.Root.Elements ().Single ().GetAndroidAttributeValue ("id"));
+		}
+	}
+}
