@@ -16,8 +16,13 @@ namespace AndroidLayoutEditor.Tests
 	{
 		const string LayoutPath = "res/layout/main.xml";
 
+		/// <summary>
+		/// The layouts here leave out sizes and orientation, which rules of their own report; those
+		/// findings are left out.
+		/// </summary>
 		static Diagnostic [] Diagnostics (ITextBuffer buffer)
-			=> buffer.GetAnalyzerExecutorRegistration ().CurrentValue.Diagnostics.ToArray ();
+			=> buffer.GetAnalyzerExecutorRegistration ().CurrentValue.Diagnostics
+				.Where (d => !d.Info.Id.StartsWith ("RequiredSize") && d.Info.Id != "Orientation").ToArray ();
 
 		static (string Id, DiagnosticSeverity Severity, string Text) [] Findings (TestProject project, string layout)
 		{

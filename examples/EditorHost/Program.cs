@@ -6,12 +6,16 @@
  *
  *   open FILE           the element tree, with the number of attributes of each element
  *   diagnostics FILE    each diagnostic: id, severity, line:column and message
+ *   fixes FILE          each diagnostic's id and line:column, then the numbered fixes offered there
+ *   fix FILE L:C N      applies the N-th fix offered at line L, column C and prints the new text
  */
 using System;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using EditorHost.Services;
+using Microsoft.VisualStudio.Language.Intellisense;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Utilities;
 using Xamarin.AndroidDesigner;
@@ -25,7 +29,7 @@ namespace EditorHost
 		static int Main (string [] args)
 		{
 			if (args.Length < 2) {
-				Console.Error.WriteLine ("usage: EditorHost open|diagnostics FILE");
+				Console.Error.WriteLine ("usage: EditorHost open|diagnostics|fixes FILE, or fix FILE LINE:COLUMN N");
 				return 2;
 			}
 
@@ -41,6 +45,30 @@ namespace EditorHost
 					var (line, column) = buffer.CurrentSnapshot.GetLineAndColumnFromOffset (diagnostic.Span.Start);
 					Console.WriteLine ($"{diagnostic.Info.Id} {diagnostic.Severity} {line + 1}:{column + 1} {diagnostic.Message}");
 				}
+				return 0;
+			case "fixes":
+				foreach (var diagnostic in buffer.GetAnalyzerExecutorRegistration ().CurrentValue?.Diagnostics ?? default) {
+					var (line, column) = buffer.CurrentSnapshot.GetLineAndColumnFromOffset (diagnostic.Span.Start);
+					Console.WriteLine ($"{diagnostic.Info.Id} {line + 1}:{column + 1}");
+					var number = 0;
+					foreach (var action in host.SuggestedActions (buffer, diagnostic.Span.Start))
+						Console.WriteLine ($"  {++number} {action.DisplayText}");
+				}
+				return 0;
+			case "fix":
+				if (args.Length < 4) {
+					Console.Error.WriteLine ("usage: EditorHost fix FILE LINE:COLUMN N");
+					return 2;
+				}
+				var position = args [2].Split (':');
+				var offset = buffer.CurrentSnapshot.GetLineFromLineNumber (int.Parse (position [0]) - 1).Start.Position + int.Parse (position [1]) - 1;
+				var chosen = host.SuggestedActions (buffer, offset).ElementAtOrDefault (int.Parse (args [3]) - 1);
+				if (chosen == null) {
+					Console.Error.WriteLine ("no such fix at " + args [2]);
+					return 1;
+				}
+				chosen.Invoke (CancellationToken.None);
+				Console.Write (buffer.CurrentSnapshot.GetText ());
 				return 0;
 			default:
 				Console.Error.WriteLine ("unknown command " + args [0]);
@@ -74,6 +102,16 @@ namespace EditorHost
 		public CompositionContainer Container { get; }
 
 		public T Get<T> () => Container.GetExportedValue<T> ();
+
+		/// <summary>
+		/// The suggested actions that the editor would show with the caret at the offset.
+		/// </summary>
+		public ISuggestedAction [] SuggestedActions (ITextBuffer buffer, int offset)
+		{
+			var source = Get<ISuggestedActionsSourceProvider> ().CreateSuggestedActionsSource (null, buffer);
+			var range = new SnapshotSpan (buffer.CurrentSnapshot, offset, 0);
+			return source.GetSuggestedActions (null, range, CancellationToken.None).SelectMany (set => set.Actions).ToArray ();
+		}
 
 		public ITextDocument Open (string path)
 		{

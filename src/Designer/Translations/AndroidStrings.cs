@@ -35,6 +35,45 @@ namespace Xamarin.Designer.Translations
 		public static string MissingAndroidNamespaceOnAttributeTitle => "Missing Android namespace";
 		public static string MissingAndroidNamespaceOnAttributeDescription => "Attribute is missing the Android namespace prefix.";
 
+		public static string IncludeLayoutParamsTitle => "Ignored layout params on include";
+		public static string IncludeLayoutParamsMissingWidthAndHeightDescription => "Layout parameters on an include are ignored unless both layout_width and layout_height are set.";
+		public static string IncludeLayoutParamsMissingWidthDescription => "Layout parameters on an include are ignored unless layout_width is also set.";
+		public static string IncludeLayoutParamsMissingHeightDescription => "Layout parameters on an include are ignored unless layout_height is also set.";
+
+		public static string InputTypeTitle => "Text field input type";
+		public static string MissingInputTypeDescription => "This text field does not specify an inputType.";
+		public static string InputTypeNumberDescription => "The id suggests a number, but the inputType is not numeric.";
+		public static string InputTypePhoneDescription => "The id suggests a phone number, but the inputType is not phone.";
+		public static string InputTypePasswordDescription => "The id suggests a password, but the inputType is not a password type.";
+		public static string InputTypePINDescription => "The id suggests a PIN, but the inputType is not numberPassword.";
+		public static string InputTypeEmailDescription => "The id suggests an email address, but the inputType is not an email type.";
+		public static string InputTypeURIDescription => "The id suggests a web address, but the inputType is not textUri.";
+		public static string InputTypeDateDescription => "The id suggests a date, but the inputType is not a date type.";
+
+		public static string MissingFragmentIdTitle => "Fragment without id";
+		public static string MissingFragmentIdDescription => "This fragment has neither an id nor a tag, so it cannot be restored when the activity is recreated.";
+
+		public static string RequiredSizeTitle => "Missing layout size";
+		public static string RequiredSizeWidthDescription => "The required layout_width attribute is missing.";
+		public static string RequiredSizeHeightDescription => "The required layout_height attribute is missing.";
+
+		public static string WebViewLayoutTitle => "WebView in a wrap_content parent";
+		public static string WebViewLayoutDescription => "A WebView should not be placed in a parent whose height is wrap_content.";
+
+		public static string OrientationTitle => "Missing orientation";
+		public static string OrientationDescription => "This LinearLayout has several children but no orientation; the default is horizontal.";
+		public static string Suspicious0dpTitle => "Suspicious 0dp dimension";
+		public static string Suspicious0dpDescription => "This 0dp dimension is in the direction that the parent LinearLayout does not weigh.";
+
+		public static string NegativeMarginTitle => "Negative margin";
+		public static string NegativeMarginDescription => "Negative margins are not supported by every layout and may be clipped.";
+
+		public static string ScrollViewSizeTitle => "ScrollView child size";
+		public static string ScrollViewSizeDescription => "The child of a ScrollView should use wrap_content in the scrolling direction.";
+
+		public static string WrongCaseTitle => "Wrong case of a layout tag";
+		public static string WrongCaseDescription => "This special layout tag must be written in lower case.";
+
 		public class DuplicateIdMessage
 		{
 			public string Id (string id) => $"Duplicate id {id.Trim ()}, already defined earlier in this layout.";

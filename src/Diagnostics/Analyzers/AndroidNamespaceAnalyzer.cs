@@ -15,7 +15,7 @@ namespace Xamarin.AndroidDesigner.Diagnostics.Analyzers
 	class AndroidNamespaceAnalyzer : IDiagnosticAnalyzer
 	{
 		public const string RuleMissingAndroidNamespaceID = "MissingAndroidNamespace";
-		static readonly DiagnosticInfo RuleMissingAndroidNamespace = new DiagnosticInfo (RuleMissingAndroidNamespaceID, AndroidStrings.MissingAndroidNamespaceOnAttributeTitle,
+		internal static readonly DiagnosticInfo MissingAndroidNamespace = new DiagnosticInfo (RuleMissingAndroidNamespaceID, AndroidStrings.MissingAndroidNamespaceOnAttributeTitle,
 			AndroidStrings.MissingAndroidNamespaceOnAttributeDescription, AndroidStrings.AndroidAnalyzerCategoryCorrectness, null, DiagnosticSeverity.Error);
 
 		public void Initialize (DiagnosticContext context)
@@ -44,11 +44,11 @@ namespace Xamarin.AndroidDesigner.Diagnostics.Analyzers
 				// For example, layout_width on a LinearLayout is reported and android:layout_width
 				// is not, while the bare layout attribute of an include is exempt.
 				if (attr.FullName.IndexOf (":", StringComparison.Ordinal) == -1 && !attr.FullName.StartsWith ("android.", StringComparison.Ordinal) && !ApplicableItems.Contains (item.Name))
-					analysisContext.ReportDiagnostic (Diagnostic.CreateForAttributeName (RuleMissingAndroidNamespace, analysisContext.Buffer, item, Xml.AttributeType.Untyped, attr.FullName));
+					analysisContext.ReportDiagnostic (Diagnostic.CreateForAttributeName (MissingAndroidNamespace, analysisContext.Buffer, item, Xml.AttributeType.Untyped, attr.FullName));
 			}
 		}
 
 		public ImmutableArray<DiagnosticInfo> SupportedDiagnostics { get; } =
-			ImmutableArray.Create (RuleMissingAndroidNamespace);
+			ImmutableArray.Create (MissingAndroidNamespace);
 	}
 }
