@@ -47,6 +47,7 @@ namespace Xamarin.AndroidDesigner
 			if (!sessions.TryGetValue (directory, out var session)) {
 				session = new AndroidDesignerSession (new DesignerProject (directory));
 				sessions.Add (directory, session);
+				session.Project.Initialize ();
 			}
 
 			var buffer = document.TextBuffer;

@@ -8,18 +8,27 @@
  *   diagnostics FILE    each diagnostic: id, severity, line:column and message
  *   fixes FILE          each diagnostic's id and line:column, then the numbered fixes offered there
  *   fix FILE L:C N      applies the N-th fix offered at line L, column C and prints the new text
+ *   classify FILE       each classified span (classification, line:column, text), then each colour
+ *                       swatch (line:column, colour as #AARRGGBB)
  */
 using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using EditorHost.Services;
 using Microsoft.VisualStudio.Language.Intellisense;
 using Microsoft.VisualStudio.Text;
+using Microsoft.VisualStudio.Text.Classification;
+using Microsoft.VisualStudio.Text.Tagging;
+using Microsoft.VisualStudio.Threading;
 using Microsoft.VisualStudio.Utilities;
 using Xamarin.AndroidDesigner;
 using Xamarin.AndroidDesigner.Editor;
+using Xamarin.AndroidDesigner.Editor.Adornments;
 using Xamarin.AndroidDesigner.Xml;
 
 namespace EditorHost
@@ -29,7 +38,7 @@ namespace EditorHost
 		static int Main (string [] args)
 		{
 			if (args.Length < 2) {
-				Console.Error.WriteLine ("usage: EditorHost open|diagnostics|fixes FILE, or fix FILE LINE:COLUMN N");
+				Console.Error.WriteLine ("usage: EditorHost open|diagnostics|fixes|classify FILE, or fix FILE LINE:COLUMN N");
 				return 2;
 			}
 
@@ -69,6 +78,18 @@ namespace EditorHost
 				}
 				chosen.Invoke (CancellationToken.None);
 				Console.Write (buffer.CurrentSnapshot.GetText ());
+				return 0;
+			case "classify":
+				var snapshot = buffer.CurrentSnapshot;
+				foreach (var tag in host.Classify (buffer)) {
+					var (line, column) = snapshot.GetLineAndColumnFromOffset (tag.Span.Start);
+					Console.WriteLine ($"{tag.Tag.ClassificationType.Classification} {line + 1}:{column + 1} {tag.Span.GetText ().Replace ("\n", "\\n")}");
+				}
+				foreach (var swatch in Host.ColorSwatches (buffer)) {
+					var (line, column) = snapshot.GetLineAndColumnFromOffset (swatch.Position);
+					var color = swatch.Color;
+					Console.WriteLine ($"swatch {line + 1}:{column + 1} #{(int)Math.Round (color.Alpha * 255):X2}{(int)Math.Round (color.Red * 255):X2}{(int)Math.Round (color.Green * 255):X2}{(int)Math.Round (color.Blue * 255):X2}");
+				}
 				return 0;
 			default:
 				Console.Error.WriteLine ("unknown command " + args [0]);
@@ -112,6 +133,44 @@ namespace EditorHost
 			var range = new SnapshotSpan (buffer.CurrentSnapshot, offset, 0);
 			return source.GetSuggestedActions (null, range, CancellationToken.None).SelectMany (set => set.Actions).ToArray ();
 		}
+
+		/// <summary>
+		/// The classified spans of the whole buffer, as the editor gets them once the classifier
+		/// has caught up with the buffer's current text.
+		/// </summary>
+		public IList<ITagSpan<IClassificationTag>> Classify (ITextBuffer buffer)
+		{
+			var classified = buffer.Properties.GetOrCreateSingletonProperty (() => {
+				var tagger = Container.GetExportedValues<ITaggerProvider> ().Select (p => p.CreateTagger<IClassificationTag> (buffer)).First (t => t != null);
+				var created = new Classified { Tagger = tagger };
+				tagger.TagsChanged += (sender, e) => created.Snapshot = e.Span.Snapshot;
+				return created;
+			});
+			var snapshot = buffer.CurrentSnapshot;
+			var whole = new NormalizedSnapshotSpanCollection (new SnapshotSpan (snapshot, 0, snapshot.Length));
+			// The first request starts the classification of a newly set up buffer.
+			classified.Tagger.GetTags (whole);
+			Get<JoinableTaskContext> ().Factory.Run (async () => {
+				for (var waited = 0; classified.Snapshot != snapshot && waited < 10000; waited += 10)
+					await Task.Delay (10);
+			});
+			return classified.Tagger.GetTags (whole).ToList ();
+		}
+
+		/// <summary>
+		/// A buffer's classifier, with the last snapshot whose classification it has announced.
+		/// </summary>
+		class Classified
+		{
+			public ITagger<IClassificationTag> Tagger;
+			public volatile ITextSnapshot Snapshot;
+		}
+
+		/// <summary>
+		/// The colour swatches that the classifier has recorded in the buffer's properties.
+		/// </summary>
+		public static ImmutableList<ColorAdornmentSpan> ColorSwatches (ITextBuffer buffer)
+			=> buffer.Properties.GetOrCreateSingletonProperty (() => new ObservableProperty<ImmutableList<ColorAdornmentSpan>> ()).CurrentValue ?? ImmutableList<ColorAdornmentSpan>.Empty;
 
 		public ITextDocument Open (string path)
 		{

@@ -1,8 +1,11 @@
 /*
  * The designer's view of one Android project: its folder and the lint configuration files in it
  * (lint.xml and any *-baseline.xml), looked up afresh on each read so that a file added later
- * counts. DesignerSession is the base of a designer session over layouts of such a project.
+ * counts. Once the designer has set the project up, it is marked initialized and the parts that
+ * waited for it, such as the classifiers that resolve resources, hear of it through Initialized.
+ * DesignerSession is the base of a designer session over layouts of such a project.
  */
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -25,6 +28,16 @@ namespace Xamarin.Designer
 				.ToList ();
 
 		public AndroidLayoutCompletionEngine LayoutCompletionEngine { get; set; }
+
+		public bool ProjectInitialized { get; private set; }
+
+		public event EventHandler Initialized;
+
+		public void Initialize ()
+		{
+			ProjectInitialized = true;
+			Initialized?.Invoke (this, EventArgs.Empty);
+		}
 	}
 
 	public class DesignerSession

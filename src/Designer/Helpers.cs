@@ -1,11 +1,13 @@
 /*
  * Small helpers that the designer shares: argument checks, the platform test, path comparison in
- * the file system's case rules, and the Android log, which writes errors and warnings to standard
- * error.
+ * the file system's case rules, the logging of faults of tasks that nobody awaits, the parsing of
+ * Android colour values, and the Android log, which writes errors and warnings to standard error.
  */
 using System;
+using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Threading.Tasks;
 
 namespace Xamarin
 {
@@ -42,6 +44,46 @@ namespace Xamarin.Designer
 			if (path1 == null || path2 == null)
 				return path1 == path2;
 			return string.Equals (Path.GetFullPath (path1), Path.GetFullPath (path2), PathComparison);
+		}
+	}
+
+	public static class Tasks
+	{
+		/// <summary>
+		/// For a task that is not awaited: a fault is logged under the caller's name instead of
+		/// going unobserved.
+		/// </summary>
+		public static void IgnoreIfFaulted (this Task task, string caller = null)
+		{
+			task.ContinueWith (t => Loggers.Android.LogError (caller ?? "Task", t.Exception), TaskContinuationOptions.OnlyOnFaulted | TaskContinuationOptions.ExecuteSynchronously);
+		}
+	}
+
+	public static class ImageUtil
+	{
+		/// <summary>
+		/// Parses an Android colour value: #RGB, #ARGB, #RRGGBB or #AARRGGBB, alpha first.
+		/// </summary>
+		public static bool TryParseColor (string value, out Xwt.Drawing.Color color)
+		{
+			color = default;
+			value = value?.Trim ();
+			if (value == null || !value.StartsWith ("#", StringComparison.Ordinal) || !uint.TryParse (value.Substring (1), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out var number))
+				return false;
+			var digits = value.Length - 1;
+			if (digits == 3 || digits == 4) {
+				// Each digit stands for a doubled one: #F80 is #FF8800.
+				uint wide = 0;
+				for (var shift = (digits - 1) * 4; shift >= 0; shift -= 4)
+					wide = (wide << 8) | ((number >> shift) & 0xF) * 0x11;
+				number = wide;
+			} else if (digits != 6 && digits != 8) {
+				return false;
+			}
+			if (digits == 3 || digits == 6)
+				number |= 0xFF000000;
+			color = Xwt.Drawing.Color.FromBytes ((byte)(number >> 16), (byte)(number >> 8), (byte)number, (byte)(number >> 24));
+			return true;
 		}
 	}
 }

@@ -8,7 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.ComponentModel.Composition;
-using System.Diagnostics;
 using Xamarin.AndroidDesigner.Xml;
 
 namespace Xamarin.AndroidDesigner.Diagnostics
@@ -69,24 +68,6 @@ namespace Xamarin.AndroidDesigner.Diagnostics
 				if (layout != null)
 					layout.Changed -= OnLayoutChanged;
 			}
-		}
-	}
-
-	/// <summary>
-	/// The time each analyzer has spent, summed over the runs of one registration.
-	/// </summary>
-	public class AnalyzersDiagnosticTelemetry
-	{
-		readonly Dictionary<string, TimeSpan> durations = new Dictionary<string, TimeSpan> ();
-
-		public IReadOnlyDictionary<string, TimeSpan> Durations => durations;
-
-		public long BeginAnalyzerTelemetry (string analyzerName) => Stopwatch.GetTimestamp ();
-
-		public void EndAnalyzerTelemetry (string analyzerName, long start)
-		{
-			durations.TryGetValue (analyzerName, out var total);
-			durations [analyzerName] = total + Stopwatch.GetElapsedTime (start);
 		}
 	}
 }

@@ -36,20 +36,23 @@ namespace EditorHost.Services
 	}
 
 	/// <summary>
-	/// Knows text, xml and the two Android types that the parts are exported for.
+	/// Knows text and xml, and the content types whose definitions the parts export.
 	/// </summary>
 	[Export (typeof (IContentTypeRegistryService))]
 	public class HostContentTypeRegistry : IContentTypeRegistryService
 	{
 		readonly Dictionary<string, IContentType> types = new Dictionary<string, IContentType> (StringComparer.OrdinalIgnoreCase);
 
-		public HostContentTypeRegistry ()
+		[ImportingConstructor]
+		public HostContentTypeRegistry ([ImportMany] IEnumerable<Lazy<ContentTypeDefinition, IDictionary<string, object>>> definitions)
 		{
 			UnknownContentType = AddContentType ("UNKNOWN", new string [0]);
 			AddContentType ("text", new string [0]);
 			AddContentType ("xml", new [] { "text" });
-			AddContentType ("AndroidLayoutXml", new [] { "xml" });
-			AddContentType ("AndroidResourceXml", new [] { "xml" });
+			foreach (var definition in definitions) {
+				if (definition.Metadata.TryGetValue ("Name", out var name) && name is string typeName)
+					AddContentType (typeName, definition.Metadata.TryGetValue ("BaseDefinition", out var bases) && bases is string [] baseNames ? baseNames : new string [0]);
+			}
 		}
 
 		public IContentType UnknownContentType { get; }
