@@ -60,7 +60,7 @@ namespace Xamarin.AndroidDesigner
 				// drags from another session skip them.
 				var canMove = session.Guid == data.SessionGuid && e.Action == DragDropAction.Move;
 
-				if (position == RowDropPosition.IntoOrAfter) {
+				if (position == RowDropPosition.Into) {
 					// For a move, HasAncestor must find no dragged id for the target row.
 					if (item is ViewGroup && (!canMove || !System.Linq.Enumerable.Any(data.ItemIds, dragid => HasAncestor (Wrap (item), dragid))) && item.CanDrop) {
 						e.AllowedAction = e.Action;
@@ -98,7 +98,7 @@ namespace Xamarin.AndroidDesigner
 					}
 
 					string newId = null;
-					if (position == RowDropPosition.IntoOrAfter) {
+					if (position == RowDropPosition.Into) {
 						if (item is ViewGroup) {
 							// Drops into a container row pass -1 as the index.
 							newId = item.DropChild (-1, element);

@@ -45,7 +45,7 @@ namespace Xamarin.AndroidDesigner
 				return null;
 
 			if (!sessions.TryGetValue (directory, out var session)) {
-				session = new AndroidDesignerSession (new DesignerProject (directory));
+				session = new AndroidDesignerSession (new DesignerProject (directory), this);
 				sessions.Add (directory, session);
 				session.Project.Initialize ();
 			}
@@ -62,6 +62,11 @@ namespace Xamarin.AndroidDesigner
 			buffer.InitializeDiagnosticsExecution (session, Registry);
 			return session;
 		}
+
+		/// <summary>
+		/// The designer's side of a drag that the toolkit started.
+		/// </summary>
+		public DesignerDragOperation CreateDragOperation (Xwt.DragOperation operation) => new DesignerDragOperation (operation);
 
 		static string FindProjectDirectory (string filePath)
 		{

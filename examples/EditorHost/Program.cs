@@ -10,6 +10,10 @@
  *   fix FILE L:C N      applies the N-th fix offered at line L, column C and prints the new text
  *   classify FILE       each classified span (classification, line:column, text), then each colour
  *                       swatch (line:column, colour as #AARRGGBB)
+ *   outline FILE        the outline panel's rows: number, depth and label
+ *   drag FILE F T[:before|:after] [copy]
+ *                       drags row F onto row T (into it, or before or after it) in the outline
+ *                       panel, moving or copying the element, and prints the text or the refusal
  */
 using System;
 using System.Collections.Generic;
@@ -30,6 +34,7 @@ using Xamarin.AndroidDesigner;
 using Xamarin.AndroidDesigner.Editor;
 using Xamarin.AndroidDesigner.Editor.Adornments;
 using Xamarin.AndroidDesigner.Xml;
+using Xwt.Headless;
 
 namespace EditorHost
 {
@@ -38,7 +43,7 @@ namespace EditorHost
 		static int Main (string [] args)
 		{
 			if (args.Length < 2) {
-				Console.Error.WriteLine ("usage: EditorHost open|diagnostics|fixes|classify FILE, or fix FILE LINE:COLUMN N");
+				Console.Error.WriteLine ("usage: EditorHost open|diagnostics|fixes|classify|outline FILE, fix FILE LINE:COLUMN N, or drag FILE FROM TO[:before|:after] [copy]");
 				return 2;
 			}
 
@@ -91,6 +96,26 @@ namespace EditorHost
 					Console.WriteLine ($"swatch {line + 1}:{column + 1} #{(int)Math.Round (color.Alpha * 255):X2}{(int)Math.Round (color.Red * 255):X2}{(int)Math.Round (color.Green * 255):X2}{(int)Math.Round (color.Blue * 255):X2}");
 				}
 				return 0;
+			case "outline":
+					var (_, tree) = host.Outline (buffer);
+					for (var row = 0; row < tree.Rows.Count; row++)
+						Console.WriteLine ($"{row} {new string (' ', 2 * tree.GetDepth (tree.Rows [row]))}{tree.GetValue (tree.Rows [row], 1)}");
+					return 0;
+			case "drag":
+					if (args.Length < 4) {
+						Console.Error.WriteLine ("usage: EditorHost drag FILE FROM TO[:before|:after] [copy]");
+						return 2;
+					}
+					var target = args [3].Split (':');
+					var (_, outline) = host.Outline (buffer);
+					var bounds = outline.GetRowBounds (outline.Rows [int.Parse (target [0])], false);
+					var y = target.Length < 2 ? bounds.Center.Y : target [1] == "before" ? bounds.Top + 1 : bounds.Bottom - 1;
+					if (!outline.Drag (int.Parse (args [2]), new Xwt.Point (1, y), args.ElementAtOrDefault (4) == "copy" ? Xwt.DragDropAction.Copy : Xwt.DragDropAction.Move)) {
+						Console.WriteLine ("drop refused");
+						return 1;
+					}
+					Console.Write (buffer.CurrentSnapshot.GetText ());
+					return 0;
 			default:
 				Console.Error.WriteLine ("unknown command " + args [0]);
 				return 2;
@@ -171,6 +196,19 @@ namespace EditorHost
 		/// </summary>
 		public static ImmutableList<ColorAdornmentSpan> ColorSwatches (ITextBuffer buffer)
 			=> buffer.Properties.GetOrCreateSingletonProperty (() => new ObservableProperty<ImmutableList<ColorAdornmentSpan>> ()).CurrentValue ?? ImmutableList<ColorAdornmentSpan>.Empty;
+
+		/// <summary>
+		/// An outline panel on the buffer's designer session, as the IDE shows it, on the headless
+		/// toolkit, with the backend of its tree.
+		/// </summary>
+		public (AndroidDesignerOutlinePanel Panel, TreeViewBackend Tree) Outline (ITextBuffer buffer)
+		{
+			if (Xwt.Toolkit.CurrentEngine == null)
+				Xwt.Application.Initialize (typeof (HeadlessEngine).AssemblyQualifiedName);
+			var panel = new AndroidDesignerOutlinePanel ();
+			panel.SetSurface (new AndroidDesignerSurface (buffer.GetDesignerSession ()));
+			return (panel, (TreeViewBackend)((CustomWidgetBackend)Xwt.Toolkit.CurrentEngine.GetSafeBackend (panel)).Content);
+		}
 
 		public ITextDocument Open (string path)
 		{

@@ -3,7 +3,8 @@
  * (lint.xml and any *-baseline.xml), looked up afresh on each read so that a file added later
  * counts. Once the designer has set the project up, it is marked initialized and the parts that
  * waited for it, such as the classifiers that resolve resources, hear of it through Initialized.
- * DesignerSession is the base of a designer session over layouts of such a project.
+ * DesignerSession is the base of a designer session over layouts of such a project, with the
+ * root of the items it shows.
  */
 using System;
 using System.Collections.Generic;
@@ -48,5 +49,7 @@ namespace Xamarin.Designer
 		}
 
 		public DesignerProject Project { get; }
+
+		public virtual DesignerItem RootItem => null;
 	}
 }
