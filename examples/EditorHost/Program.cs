@@ -107,10 +107,7 @@ namespace EditorHost
 						return 2;
 					}
 					var target = args [3].Split (':');
-					var (_, outline) = host.Outline (buffer);
-					var bounds = outline.GetRowBounds (outline.Rows [int.Parse (target [0])], false);
-					var y = target.Length < 2 ? bounds.Center.Y : target [1] == "before" ? bounds.Top + 1 : bounds.Bottom - 1;
-					if (!outline.Drag (int.Parse (args [2]), new Xwt.Point (1, y), args.ElementAtOrDefault (4) == "copy" ? Xwt.DragDropAction.Copy : Xwt.DragDropAction.Move)) {
+					if (!host.Drag (buffer, int.Parse (args [2]), int.Parse (target [0]), target.ElementAtOrDefault (1), args.ElementAtOrDefault (4) == "copy")) {
 						Console.WriteLine ("drop refused");
 						return 1;
 					}
@@ -208,6 +205,18 @@ namespace EditorHost
 			var panel = new AndroidDesignerOutlinePanel ();
 			panel.SetSurface (new AndroidDesignerSurface (buffer.GetDesignerSession ()));
 			return (panel, (TreeViewBackend)((CustomWidgetBackend)Xwt.Toolkit.CurrentEngine.GetSafeBackend (panel)).Content);
+		}
+
+		/// <summary>
+		/// Drags the outline's row <paramref name="from"/> onto row <paramref name="to"/>: into it, or
+		/// "before" or "after" it, copying or moving. Gives false when the drop is refused.
+		/// </summary>
+		public bool Drag (ITextBuffer buffer, int from, int to, string position = null, bool copy = false)
+		{
+			var (_, outline) = Outline (buffer);
+			var bounds = outline.GetRowBounds (outline.Rows [to], false);
+			var y = position == null ? bounds.Center.Y : position == "before" ? bounds.Top + 1 : bounds.Bottom - 1;
+			return outline.Drag (from, new Xwt.Point (1, y), copy ? Xwt.DragDropAction.Copy : Xwt.DragDropAction.Move);
 		}
 
 		public ITextDocument Open (string path)
