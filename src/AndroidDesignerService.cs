@@ -2,14 +2,16 @@
  * The designer's start, as the IDE calls it when it opens an Android XML document. It finds the
  * Android project (the nearest folder above the file that holds res/), keeps one DesignerProject
  * and one AndroidDesignerSession per project, and stores them in the buffer's properties under the
- * keys that the editor parts read. A layout also gets its LayoutInfo there, and its diagnostics
- * start running with the composed analyzers.
+ * keys that the editor parts read, with the embedded widget catalogue as the project's completion
+ * engine. A layout also gets its LayoutInfo there, and its diagnostics start running with the
+ * composed analyzers. The embedded Android target serves the completion schemas.
  */
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.IO;
 using Microsoft.VisualStudio.Text;
+using Xamarin.AndroidDesigner.Completion;
 using Xamarin.AndroidDesigner.Diagnostics;
 using Xamarin.AndroidDesigner.Editor;
 using Xamarin.AndroidDesigner.IO;
@@ -34,6 +36,8 @@ namespace Xamarin.AndroidDesigner
 
 		public DiagnosticRegistry Registry { get; }
 
+		public AndroidTarget EmbeddedTarget { get; } = new AndroidTarget ();
+
 		/// <summary>
 		/// Starts the designer for an opened document; a file outside an Android project is left
 		/// alone and gives null.
@@ -45,7 +49,7 @@ namespace Xamarin.AndroidDesigner
 				return null;
 
 			if (!sessions.TryGetValue (directory, out var session)) {
-				session = new AndroidDesignerSession (new DesignerProject (directory), this);
+				session = new AndroidDesignerSession (new DesignerProject (directory) { LayoutCompletionEngine = AndroidLayoutCompletionEngine.Embedded }, this);
 				sessions.Add (directory, session);
 				session.Project.Initialize ();
 			}

@@ -14,6 +14,8 @@
  *   drag FILE F T[:before|:after] [copy]
  *                       drags row F onto row T (into it, or before or after it) in the outline
  *                       panel, moving or copying the element, and prints the text or the refusal
+ *   complete FILE L:C   the completion items offered with the caret at line L, column C, in the
+ *                       editor's order: display text, insertion text and filters
  */
 using System;
 using System.Collections.Generic;
@@ -25,8 +27,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using EditorHost.Services;
 using Microsoft.VisualStudio.Language.Intellisense;
+using Microsoft.VisualStudio.Language.Intellisense.AsyncCompletion;
+using Microsoft.VisualStudio.Language.Intellisense.AsyncCompletion.Data;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Classification;
+using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text.Tagging;
 using Microsoft.VisualStudio.Threading;
 using Microsoft.VisualStudio.Utilities;
@@ -43,7 +48,7 @@ namespace EditorHost
 		static int Main (string [] args)
 		{
 			if (args.Length < 2) {
-				Console.Error.WriteLine ("usage: EditorHost open|diagnostics|fixes|classify|outline FILE, fix FILE LINE:COLUMN N, or drag FILE FROM TO[:before|:after] [copy]");
+				Console.Error.WriteLine ("usage: EditorHost open|diagnostics|fixes|classify|outline FILE, fix|complete FILE LINE:COLUMN [N], or drag FILE FROM TO[:before|:after] [copy]");
 				return 2;
 			}
 
@@ -74,9 +79,7 @@ namespace EditorHost
 					Console.Error.WriteLine ("usage: EditorHost fix FILE LINE:COLUMN N");
 					return 2;
 				}
-				var position = args [2].Split (':');
-				var offset = buffer.CurrentSnapshot.GetLineFromLineNumber (int.Parse (position [0]) - 1).Start.Position + int.Parse (position [1]) - 1;
-				var chosen = host.SuggestedActions (buffer, offset).ElementAtOrDefault (int.Parse (args [3]) - 1);
+				var chosen = host.SuggestedActions (buffer, Offset (buffer, args [2])).ElementAtOrDefault (int.Parse (args [3]) - 1);
 				if (chosen == null) {
 					Console.Error.WriteLine ("no such fix at " + args [2]);
 					return 1;
@@ -113,10 +116,24 @@ namespace EditorHost
 					}
 					Console.Write (buffer.CurrentSnapshot.GetText ());
 					return 0;
+			case "complete":
+				if (args.Length < 3) {
+					Console.Error.WriteLine ("usage: EditorHost complete FILE LINE:COLUMN");
+					return 2;
+				}
+				foreach (var item in host.Complete (buffer, Offset (buffer, args [2])))
+					Console.WriteLine ($"{item.DisplayText}\t{item.InsertText.Replace ("\n", "\\n")}\t{string.Join (",", item.Filters.Select (f => f.DisplayText))}");
+				return 0;
 			default:
 				Console.Error.WriteLine ("unknown command " + args [0]);
 				return 2;
 			}
+		}
+
+		static int Offset (ITextBuffer buffer, string lineColumn)
+		{
+			var position = lineColumn.Split (':');
+			return buffer.CurrentSnapshot.GetLineFromLineNumber (int.Parse (position [0]) - 1).Start.Position + int.Parse (position [1]) - 1;
 		}
 
 		static void PrintItem (AndroidXmlItem item, string indent)
@@ -138,7 +155,8 @@ namespace EditorHost
 		{
 			var catalog = new AggregateCatalog (
 				new AssemblyCatalog (typeof (AndroidDesignerService).Assembly),
-				new AssemblyCatalog (typeof (HostTextBuffer).Assembly));
+				new AssemblyCatalog (typeof (HostTextBuffer).Assembly),
+				new AssemblyCatalog (typeof (DefaultOptions).Assembly));
 			Container = new CompositionContainer (catalog, CompositionOptions.DisableSilentRejection);
 		}
 
@@ -218,6 +236,25 @@ namespace EditorHost
 			var y = position == null ? bounds.Center.Y : position == "before" ? bounds.Top + 1 : bounds.Bottom - 1;
 			return outline.Drag (from, new Xwt.Point (1, y), copy ? Xwt.DragDropAction.Copy : Xwt.DragDropAction.Move);
 		}
+
+		/// <summary>
+		/// Runs the completion source that the provider for the buffer's content type gives, as the
+		/// editor does when completion is invoked with the caret at the offset, on the host's main
+		/// thread; the items come in the editor's order.
+		/// </summary>
+		public IList<CompletionItem> Complete (ITextBuffer buffer, int offset)
+			=> Get<JoinableTaskContext> ().Factory.Run (async () => {
+				var provider = Container.GetExports<IAsyncCompletionSourceProvider, IDictionary<string, object>> ()
+					.First (e => (string)e.Metadata ["ContentType"] == buffer.ContentType.TypeName).Value;
+				var source = provider.GetOrCreate (HostTextView.Create (buffer));
+				var point = new SnapshotPoint (buffer.CurrentSnapshot, offset);
+				var trigger = new CompletionTrigger (CompletionTriggerReason.Invoke, buffer.CurrentSnapshot);
+				var start = source.InitializeCompletion (trigger, point, CancellationToken.None);
+				if (start.Participation == CompletionParticipation.DoesNotProvideItems)
+					return new List<CompletionItem> ();
+				var context = await source.GetCompletionContextAsync (null, trigger, point, start.ApplicableToSpan, CancellationToken.None);
+				return (IList<CompletionItem>)context.ItemList.OrderBy (item => item.SortText, StringComparer.Ordinal).ToList ();
+			});
 
 		public ITextDocument Open (string path)
 		{

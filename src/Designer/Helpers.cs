@@ -1,9 +1,11 @@
 /*
  * Small helpers that the designer shares: argument checks, the platform test, path comparison in
- * the file system's case rules, the logging of faults of tasks that nobody awaits, the parsing of
- * Android colour values, and the Android log, which writes errors and warnings to standard error.
+ * the file system's case rules, the logging of faults of tasks that nobody awaits, the result of a
+ * task only once it has one, the parsing of Android colour values, the feature flags read from the
+ * environment, and the Android log, which writes errors and warnings to standard error.
  */
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -45,6 +47,17 @@ namespace Xamarin.Designer
 				return path1 == path2;
 			return string.Equals (Path.GetFullPath (path1), Path.GetFullPath (path2), PathComparison);
 		}
+
+		/// <summary>
+		/// Compares paths as PathEquals does.
+		/// </summary>
+		public static IEqualityComparer<string> PathComparer { get; } = new FullPathComparer ();
+
+		class FullPathComparer : IEqualityComparer<string>
+		{
+			public bool Equals (string path1, string path2) => PathEquals (path1, path2);
+			public int GetHashCode (string path) => StringComparer.FromComparison (PathComparison).GetHashCode (Path.GetFullPath (path));
+		}
 	}
 
 	public static class Tasks
@@ -57,6 +70,22 @@ namespace Xamarin.Designer
 		{
 			task.ContinueWith (t => Loggers.Android.LogError (caller ?? "Task", t.Exception), TaskContinuationOptions.OnlyOnFaulted | TaskContinuationOptions.ExecuteSynchronously);
 		}
+
+		/// <summary>
+		/// The task's result when it has completed successfully, and otherwise the default, without
+		/// waiting.
+		/// </summary>
+		public static T GetIfCompleted<T> (this Task<T> task)
+			=> task.Status == TaskStatus.RanToCompletion ? task.Result : default;
+	}
+
+	public static class FeatureHelper
+	{
+		/// <summary>
+		/// Predicted completion items in layouts, on when XAM_ANDROID_INTELLICODE is "1" or "true".
+		/// </summary>
+		public static bool XamAndroidIntellicode
+			=> Environment.GetEnvironmentVariable ("XAM_ANDROID_INTELLICODE") is string value && (value == "1" || value.Equals ("true", StringComparison.OrdinalIgnoreCase));
 	}
 
 	public static class ImageUtil

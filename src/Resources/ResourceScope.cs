@@ -42,6 +42,8 @@ namespace Xamarin.AndroidDesigner.Resources
 			return scope;
 		}
 
+		public IEnumerable<ResourceValue> Values => values.Values;
+
 		public ResourceValue GetValue (string type, string name)
 			=> values.TryGetValue ((type, name), out var value) ? value : null;
 	}
