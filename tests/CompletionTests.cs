@@ -20,7 +20,7 @@ namespace AndroidLayoutEditor.Tests
 
 		const string Layout = "<LinearLayout xmlns:android=\"http://schemas.android.com/apk/res/android\" xmlns:tools=\"\" android:orientation=\"\">\n"
 			+ "\t<\n"
-			+ "\t<Button android:text=\"Hi\" android:background=\"\"/>\n"
+			+ "\t<Button android:text=\"Don't\" android:background=\"\"/>\n"
 			+ "</LinearLayout>\n";
 
 		static (TestProject Project, ITextBuffer Buffer) Open (string path, string text)
@@ -63,6 +63,7 @@ namespace AndroidLayoutEditor.Tests
 			Assert.Contains ("style", names);
 			Assert.DoesNotContain ("android:text", names);
 			Assert.DoesNotContain ("android:orientation", names);
+			Assert.Contains ("android:textSize", Names (Complete (project, buffer, "Don't\" ")));
 		}
 
 		[Fact]

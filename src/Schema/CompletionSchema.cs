@@ -1,10 +1,10 @@
 /*
  * A completion schema: which elements stand under each parent (and at the root), which attributes
  * each element takes and the values of those attributes, read from one of the schema data files
- * embedded in the library. Each line of a file is ELEMENT [> CHILD...] [| ATTRIBUTE[=VALUE,...]...],
- * and the children of "(root)" are the root elements. The resource schema serves res/values files and the other resource
- * files; the lint schema serves lint.xml and baselines and takes the issue ids from the analyzers
- * and the severities from the configuration reader.
+ * embedded in the library. Each line of a file is ELEMENT [> CHILD...] [| ATTRIBUTE[=VALUE,...]
+ * ...], and the children of "(root)" are the root elements. The resource schema serves res/values
+ * files and the other resource files; the lint schema serves lint.xml and baselines and takes the
+ * issue ids from the analyzers and the severities from the configuration reader.
  */
 using System;
 using System.Collections.Generic;
@@ -66,11 +66,9 @@ namespace Xamarin.AndroidDesigner.Schema
 
 		public override IEnumerable<string> GetValues (string element, string attribute)
 		{
-			if (element != "issue")
-				return base.GetValues (element, attribute);
-			if (attribute == "severity")
+			if (element == "issue" && attribute == "severity")
 				return DiagnosticConfiguration.ValidSeverities.Keys.OrderBy (s => s, StringComparer.Ordinal);
-			if (attribute == "id")
+			if (element == "issue" && attribute == "id")
 				return (AndroidDesignerService.IdeInstance?.Registry.Analyzers ?? Enumerable.Empty<IDiagnosticAnalyzer> ())
 					.SelectMany (a => a.SupportedDiagnostics).Select (d => d.Id).Distinct ().OrderBy (id => id, StringComparer.Ordinal);
 			return base.GetValues (element, attribute);

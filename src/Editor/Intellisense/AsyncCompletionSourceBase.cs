@@ -63,8 +63,9 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 
 		/// <summary>
 		/// Looks back from the caret for the nearest "<" or ">": after a ">" the caret is in
-		/// content and gets nothing. In a tag, text without white space is the element's name, an
-		/// odd number of quotes puts the caret in a value, and otherwise it is between attributes.
+		/// content and gets nothing. In a tag, text without white space is the element's name, a
+		/// caret between an attribute's quotes is in its value, and otherwise it is between
+		/// attributes.
 		/// </summary>
 		static Context? FindContext (SnapshotPoint triggerLocation, XmlDocumentSyntax document)
 		{
@@ -83,10 +84,9 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 				return null;
 			if (!tag.Any (char.IsWhiteSpace))
 				return new Context (XmlCompletionType.Element, element, null, WordSpan (snapshot, open + 1, position));
-			if (tag.Count (c => c == '"' || c == '\'') % 2 == 1) {
-				var attribute = element.Attributes.FirstOrDefault (a => a.ValueNode.StartQuoteToken.End <= position && position <= a.ValueNode.ValueToken.End);
-				return attribute == null ? (Context?)null : new Context (XmlCompletionType.AttributeValue, element, attribute, new Span (attribute.ValueNode.ValueToken.Start, attribute.ValueNode.ValueToken.FullWidth));
-			}
+			var attribute = element.Attributes.FirstOrDefault (a => !a.ValueNode.StartQuoteToken.IsMissing && a.ValueNode.StartQuoteToken.End <= position && position <= a.ValueNode.ValueToken.End);
+			if (attribute != null)
+				return new Context (XmlCompletionType.AttributeValue, element, attribute, new Span (attribute.ValueNode.ValueToken.Start, attribute.ValueNode.ValueToken.FullWidth));
 			int start = position;
 			while (start > open && IsNameChar (snapshot [start - 1]))
 				start--;
@@ -182,7 +182,6 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 			var item = new CompletionItem (displayText, this, icon, filters.IsDefault ? ImmutableArray<CompletionFilter>.Empty : filters, "", template?.ToString () ?? insertText, displayText, insertText, ImmutableArray<ImageElement>.Empty);
 			if (description != null)
 				item.Properties.AddProperty (typeof (string), description);
-			item.Properties.AddProperty (typeof (AndroidCompletionType), androidCompletionType);
 			return item;
 		}
 
