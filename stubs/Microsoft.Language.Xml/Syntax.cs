@@ -277,7 +277,7 @@ namespace Microsoft.Language.Xml
 		public string Name => NameNode.FullName;
 		public IEnumerable<XmlAttributeSyntax> Attributes => AttributesNode.ChildNodes.Cast<XmlAttributeSyntax> ();
 		public virtual IEnumerable<IXmlElementSyntax> Elements => Enumerable.Empty<IXmlElementSyntax> ();
-		public IXmlElementSyntax Parent => Ancestors ().OfType<IXmlElementSyntax> ().FirstOrDefault ();
+		public new IXmlElementSyntax Parent => Ancestors ().OfType<IXmlElementSyntax> ().FirstOrDefault ();
 		public SyntaxNode AsNode => this;
 		public IXmlElement AsElement => this;
 		IEnumerable<KeyValuePair<string, string>> IXmlElement.Attributes => Attributes.Select (a => new KeyValuePair<string, string> (a.Name, a.Value));

@@ -14,7 +14,7 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 		[Name (Name)]
 		public sealed class UseTemplateSnippets : EditorOptionDefinition<bool>
 		{
-			public const string Name = "AndroidDesigner/UseTemplateSnippets";
+			public new const string Name = "AndroidDesigner/UseTemplateSnippets";
 			public static readonly EditorOptionKey<bool> OptionKey = new EditorOptionKey<bool> (Name);
 			public override bool Default => true;
 			public override EditorOptionKey<bool> Key => OptionKey;
@@ -24,7 +24,7 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 		[Name (Name)]
 		public sealed class UseLayoutIntelliCode : EditorOptionDefinition<bool>
 		{
-			public const string Name = "AndroidDesigner/UseLayoutIntelliCode";
+			public new const string Name = "AndroidDesigner/UseLayoutIntelliCode";
 			public static readonly EditorOptionKey<bool> OptionKey = new EditorOptionKey<bool> (Name);
 			public override bool Default => true;
 			public override EditorOptionKey<bool> Key => OptionKey;
