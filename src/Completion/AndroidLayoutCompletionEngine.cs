@@ -9,17 +9,12 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
+using Xamarin.AndroidDesigner.Xml;
 
 namespace Xamarin.AndroidDesigner.Completion
 {
 	public class AndroidLayoutCompletionEngine
 	{
-		static readonly Dictionary<string, string> Namespaces = new Dictionary<string, string> (StringComparer.Ordinal) {
-			{ "android", "http://schemas.android.com/apk/res/android" },
-			{ "tools", "http://schemas.android.com/tools" },
-			{ "app", "http://schemas.android.com/apk/res-auto" },
-		};
-
 		readonly Dictionary<string, ClassDescriptor> classes = new Dictionary<string, ClassDescriptor> (StringComparer.Ordinal);
 		readonly List<(string Type, string Name)> frameworkResources = new List<(string Type, string Name)> ();
 
@@ -88,7 +83,7 @@ namespace Xamarin.AndroidDesigner.Completion
 		/// The namespace URI that a prefix usually names: "android", "tools" or "app".
 		/// </summary>
 		public string GetNamespaceValueCompletion (string prefix)
-			=> Namespaces.TryGetValue (prefix, out var uri) ? uri : null;
+			=> new [] { AttributeType.Android, AttributeType.Tools, AttributeType.App }.Select (AndroidNamespaces.GetNamespace).FirstOrDefault (ns => ns.Prefix == prefix).Uri;
 	}
 
 	public class AttributeDescriptor

@@ -115,10 +115,12 @@ namespace Xamarin.AndroidDesigner.Xml
 		/// <summary>
 		/// The prefix bound to a namespace on this element or an ancestor, or null.
 		/// </summary>
-		public string LookupPrefix (string namespaceUri)
+		public string LookupPrefix (string namespaceUri) => LookupPrefix (Syntax, namespaceUri);
+
+		public static string LookupPrefix (IXmlElementSyntax element, string namespaceUri)
 		{
-			for (var item = this; item != null; item = item.Parent) {
-				foreach (var attribute in item.Syntax.Attributes) {
+			for (; element != null; element = element.Parent) {
+				foreach (var attribute in element.Attributes) {
 					if (attribute.NameNode.Prefix == "xmlns" && attribute.Value == namespaceUri)
 						return attribute.NameNode.LocalName;
 				}

@@ -22,6 +22,7 @@ using Microsoft.VisualStudio.Threading;
 using Xamarin.AndroidDesigner.Completion;
 using Xamarin.AndroidDesigner.Editor.Intellisense.CompletionTemplate;
 using Xamarin.AndroidDesigner.Resources;
+using Xamarin.AndroidDesigner.Xml;
 
 namespace Xamarin.AndroidDesigner.Editor.Intellisense
 {
@@ -40,8 +41,6 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 
 	abstract class AsyncCompletionSourceBase : IAsyncCompletionSource
 	{
-		const string AndroidNamespace = "http://schemas.android.com/apk/res/android";
-
 		readonly IEditorOptionsFactoryService editorOptionsFactoryService;
 
 		protected AsyncCompletionSourceBase (IEditorOptionsFactoryService editorOptionsFactoryService, IAsyncCompletionBroker completionBroker, JoinableTaskFactory jtf)
@@ -160,12 +159,7 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 		/// "android" when none declares it.
 		/// </summary>
 		protected static string CurrentAndroidPrefix (SyntaxNode node)
-		{
-			var declaration = node.Ancestors ().Prepend (node).OfType<IXmlElementSyntax> ()
-				.SelectMany (e => e.Attributes)
-				.FirstOrDefault (a => a.NameNode.Prefix == "xmlns" && a.Value == AndroidNamespace);
-			return declaration?.NameNode.LocalName ?? "android";
-		}
+			=> AndroidXmlItem.LookupPrefix (node.Ancestors ().Prepend (node).OfType<IXmlElementSyntax> ().FirstOrDefault (), AndroidNamespaces.Android) ?? "android";
 
 		/// <summary>
 		/// An item shows the display text, inserts the insertion text (the display text when there
