@@ -1,6 +1,6 @@
 /*
  * Stand-in for the host editor's services, which come with the IDE and cannot run here: content
- * types, text documents loaded from and saved to files, editor options with the defaults that
+ * types, text documents loaded from files, editor options with the defaults that
  * parts export, the classification type registry and the joinable task context. Each is exported
  * through MEF, so a container over the library and this assembly composes the real parts.
  */
@@ -79,10 +79,10 @@ namespace EditorHost.Services
 			buffer.Properties [typeof (ITextDocument)] = this;
 		}
 
-		public string FilePath { get; private set; }
+		public string FilePath { get; }
 		public ITextBuffer TextBuffer { get; }
 		public bool IsDirty => false;
-		public DateTime LastSavedTime { get; private set; }
+		public DateTime LastSavedTime { get; }
 		public DateTime LastContentModifiedTime => LastSavedTime;
 		public Encoding Encoding { get; set; } = new UTF8Encoding (false);
 		public bool IsReloading => false;
@@ -91,23 +91,14 @@ namespace EditorHost.Services
 		public event EventHandler<TextDocumentFileActionEventArgs> FileActionOccurred;
 		public event EventHandler DirtyStateChanged;
 
-		public void Save ()
-		{
-			File.WriteAllText (FilePath, TextBuffer.CurrentSnapshot.GetText (), Encoding);
-			LastSavedTime = DateTime.UtcNow;
-		}
-
-		public void SaveAs (string filePath, bool overwrite) => SaveAs (filePath, overwrite, false);
-		public void SaveAs (string filePath, bool overwrite, bool createFolder)
-		{
-			FilePath = filePath;
-			Save ();
-		}
-		public void SaveAs (string filePath, bool overwrite, IContentType newContentType) => SaveAs (filePath, overwrite);
-		public void SaveAs (string filePath, bool overwrite, bool createFolder, IContentType newContentType) => SaveAs (filePath, overwrite);
-		public void SaveCopy (string filePath, bool overwrite) => File.WriteAllText (filePath, TextBuffer.CurrentSnapshot.GetText (), Encoding);
-		public void SaveCopy (string filePath, bool overwrite, bool createFolder) => SaveCopy (filePath, overwrite);
-		public void Rename (string newFilePath) => FilePath = newFilePath;
+		public void Save () => throw new NotSupportedException ();
+		public void SaveAs (string filePath, bool overwrite) => throw new NotSupportedException ();
+		public void SaveAs (string filePath, bool overwrite, bool createFolder) => throw new NotSupportedException ();
+		public void SaveAs (string filePath, bool overwrite, IContentType newContentType) => throw new NotSupportedException ();
+		public void SaveAs (string filePath, bool overwrite, bool createFolder, IContentType newContentType) => throw new NotSupportedException ();
+		public void SaveCopy (string filePath, bool overwrite) => throw new NotSupportedException ();
+		public void SaveCopy (string filePath, bool overwrite, bool createFolder) => throw new NotSupportedException ();
+		public void Rename (string newFilePath) => throw new NotSupportedException ();
 		public ReloadResult Reload () => throw new NotSupportedException ();
 		public ReloadResult Reload (EditOptions options) => throw new NotSupportedException ();
 		public void SetEncoderFallback (EncoderFallback fallback) { }

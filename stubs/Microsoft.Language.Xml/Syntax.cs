@@ -22,10 +22,6 @@ namespace Microsoft.Language.Xml
 		public int Start { get; }
 		public int Length { get; }
 		public int End => Start + Length;
-
-		public bool Contains (int position) => position >= Start && position < End;
-
-		public override string ToString () => $"[{Start}..{End})";
 	}
 
 	/// <summary>
@@ -113,9 +109,7 @@ namespace Microsoft.Language.Xml
 		public int Width => FullWidth - LeadingTriviaWidth;
 		public int End => Start + FullWidth;
 		public TextSpan Span => new TextSpan (SpanStart, Width);
-		public TextSpan FullSpan => new TextSpan (Start, FullWidth);
 		public virtual bool IsList => false;
-		public bool IsToken => this is SyntaxToken;
 
 		public IEnumerable<SyntaxNode> ChildNodes => slots.Where (s => s != null);
 
@@ -143,8 +137,6 @@ namespace Microsoft.Language.Xml
 				builder.Append (token.LeadingTrivia).Append (token.Text);
 			return builder.ToString ();
 		}
-
-		public override string ToString () => ToFullString ().Substring (LeadingTriviaWidth);
 	}
 
 	public enum TokenKind
@@ -203,12 +195,10 @@ namespace Microsoft.Language.Xml
 		public XmlNameSyntax (int start, SyntaxToken prefix, SyntaxToken colon, SyntaxToken localName) : base (SyntaxKind.Name, start, prefix, colon, localName)
 		{
 			PrefixToken = prefix;
-			ColonToken = colon;
 			LocalNameToken = localName;
 		}
 
 		public SyntaxToken PrefixToken { get; }
-		public SyntaxToken ColonToken { get; }
 		public SyntaxToken LocalNameToken { get; }
 		public string Prefix => PrefixToken?.Text ?? "";
 		public string LocalName => LocalNameToken.Text;
@@ -234,16 +224,13 @@ namespace Microsoft.Language.Xml
 		public XmlAttributeSyntax (int start, XmlNameSyntax name, SyntaxToken equals, XmlStringSyntax value) : base (SyntaxKind.Attribute, start, name, equals, value)
 		{
 			NameNode = name;
-			EqualsToken = equals;
 			ValueNode = value;
 		}
 
 		public XmlNameSyntax NameNode { get; }
-		public SyntaxToken EqualsToken { get; }
 		public XmlStringSyntax ValueNode { get; }
 		public string Name => NameNode.FullName;
 		public string Value => ValueNode.ValueToken.Text;
-		public IXmlElementSyntax ParentElement => Ancestors ().OfType<IXmlElementSyntax> ().FirstOrDefault ();
 	}
 
 	/// <summary>
@@ -290,13 +277,11 @@ namespace Microsoft.Language.Xml
 			LessThanToken = lessThan;
 			NameNode = name;
 			AttributesNode = attributes;
-			GreaterThanToken = greaterThan;
 		}
 
 		public SyntaxToken LessThanToken { get; }
 		public XmlNameSyntax NameNode { get; }
 		public SyntaxList AttributesNode { get; }
-		public SyntaxToken GreaterThanToken { get; }
 	}
 
 	public class XmlElementEndTagSyntax : SyntaxNode
@@ -362,14 +347,10 @@ namespace Microsoft.Language.Xml
 	{
 		public XmlDocumentSyntax (int start, SyntaxList precedingMisc, XmlElementBaseSyntax body, SyntaxList followingMisc, SyntaxToken endOfFile) : base (SyntaxKind.Document, start, precedingMisc, body, followingMisc, endOfFile)
 		{
-			PrecedingMisc = precedingMisc;
 			Body = body;
-			FollowingMisc = followingMisc;
 		}
 
-		public SyntaxList PrecedingMisc { get; }
 		public XmlElementBaseSyntax Body { get; }
-		public SyntaxList FollowingMisc { get; }
 		public IXmlElementSyntax RootSyntax => Body;
 	}
 

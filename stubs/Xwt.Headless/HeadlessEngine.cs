@@ -34,15 +34,7 @@ namespace Xwt.Headless
 
 		public override void InvokeAsync (Action action) => action ();
 
-		public override object TimerInvoke (Func<bool> action, TimeSpan timeSpan)
-		{
-			System.Threading.Timer timer = null;
-			timer = new System.Threading.Timer (_ => {
-				if (!action ())
-					timer.Dispose ();
-			}, null, timeSpan, timeSpan);
-			return timer;
-		}
+		public override object TimerInvoke (Func<bool> action, TimeSpan timeSpan) => throw new NotSupportedException ();
 
 		public override void CancelTimerInvoke (object id) => ((IDisposable)id).Dispose ();
 
