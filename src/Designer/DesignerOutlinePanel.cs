@@ -30,11 +30,9 @@ namespace Xamarin.Designer
 
 		public DesignerSurfaceOutlinePanelDatasource (DesignerSurface surface)
 		{
-			Surface = surface;
 			SetSession (surface.Session);
 		}
 
-		public DesignerSurface Surface { get; }
 		protected DesignerSession Session { get; private set; }
 
 		public virtual DesignerItem [] RootItems => Session?.RootItem != null ? new [] { Session.RootItem } : Array.Empty<DesignerItem> ();

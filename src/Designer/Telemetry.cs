@@ -15,8 +15,6 @@ namespace Xamarin.Designer.Telemetry
 	{
 		readonly Dictionary<string, TimeSpan> durations = new Dictionary<string, TimeSpan> ();
 
-		public IReadOnlyDictionary<string, TimeSpan> Durations => durations;
-
 		public long BeginAnalyzerTelemetry (string analyzerName) => Stopwatch.GetTimestamp ();
 
 		public void EndAnalyzerTelemetry (string analyzerName, long start)

@@ -88,7 +88,5 @@ namespace Xamarin.AndroidDesigner.Diagnostics
 			var attribute = item.GetAttribute (type, name);
 			return new Diagnostic (info, attribute?.AttributeNameSpan ?? item.NameSpan, info.DefaultSeverity, message ?? info.Description);
 		}
-
-		public override string ToString () => $"{Info.Id} {Severity} {Span}: {Message}";
 	}
 }
