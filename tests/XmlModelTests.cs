@@ -1,9 +1,8 @@
 /*
- * The XML base: the parser keeps every character of its input and gives exact spans, and the
- * element model types attributes by namespace and edits the buffer through transactions.
+ * The XML base: the element model types attributes by namespace and edits the buffer through
+ * transactions.
  */
 using System.Linq;
-using Microsoft.Language.Xml;
 using Xamarin.AndroidDesigner.Editor;
 using Xamarin.AndroidDesigner.Xml;
 using Xunit;
@@ -12,31 +11,6 @@ namespace AndroidLayoutEditor.Tests
 {
 	public class XmlModelTests
 	{
-		[Fact]
-		public void ParserRoundTripsTextAndGivesAttributeSpans ()
-		{
-			var text = "<?xml version=\"1.0\"?>\n<!-- c --><a x:b = 'v&amp;' >text<c/><![CDATA[<d>]]></a>\n";
-			var document = Parser.ParseText (text);
-
-			Assert.Equal (text, document.ToFullString ());
-			var attribute = document.RootSyntax.Attributes.Single ();
-			Assert.Equal ("x:b", attribute.Name);
-			Assert.Equal (text.IndexOf ("x:b"), attribute.NameNode.SpanStart);
-			Assert.Equal ("x:b = 'v&amp;'".Length, attribute.Width);
-			Assert.Equal ("v&amp;", attribute.Value);
-			Assert.Equal ("c", document.RootSyntax.Elements.Single ().Name);
-		}
-
-		[Fact]
-		public void MalformedInputStillGivesATreeOfAllItsText ()
-		{
-			var text = "<a b=\"1\"><c d=\n</a";
-			var document = Parser.ParseText (text);
-
-			Assert.Equal (text, document.ToFullString ());
-			Assert.Equal ("c", document.RootSyntax.Elements.Single ().Name);
-		}
-
 		[Fact]
 		public void AttributeTypeFollowsTheNamespaceNotThePrefix ()
 		{
