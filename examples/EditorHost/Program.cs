@@ -100,22 +100,22 @@ namespace EditorHost
 				}
 				return 0;
 			case "outline":
-					var (_, tree) = host.Outline (buffer);
-					for (var row = 0; row < tree.Rows.Count; row++)
-						Console.WriteLine ($"{row} {new string (' ', 2 * tree.GetDepth (tree.Rows [row]))}{tree.GetValue (tree.Rows [row], 1)}");
-					return 0;
+				var (_, tree) = host.Outline (buffer);
+				for (var row = 0; row < tree.Rows.Count; row++)
+					Console.WriteLine ($"{row} {new string (' ', 2 * tree.GetDepth (tree.Rows [row]))}{tree.GetValue (tree.Rows [row], 1)}");
+				return 0;
 			case "drag":
-					if (args.Length < 4) {
-						Console.Error.WriteLine ("usage: EditorHost drag FILE FROM TO[:before|:after] [copy]");
-						return 2;
-					}
-					var target = args [3].Split (':');
-					if (!host.Drag (buffer, int.Parse (args [2]), int.Parse (target [0]), target.ElementAtOrDefault (1), args.ElementAtOrDefault (4) == "copy")) {
-						Console.WriteLine ("drop refused");
-						return 1;
-					}
-					Console.Write (buffer.CurrentSnapshot.GetText ());
-					return 0;
+				if (args.Length < 4) {
+					Console.Error.WriteLine ("usage: EditorHost drag FILE FROM TO[:before|:after] [copy]");
+					return 2;
+				}
+				var target = args [3].Split (':');
+				if (!host.Drag (buffer, int.Parse (args [2]), int.Parse (target [0]), target.ElementAtOrDefault (1), args.ElementAtOrDefault (4) == "copy")) {
+					Console.WriteLine ("drop refused");
+					return 1;
+				}
+				Console.Write (buffer.CurrentSnapshot.GetText ());
+				return 0;
 			case "complete":
 				if (args.Length < 3) {
 					Console.Error.WriteLine ("usage: EditorHost complete FILE LINE:COLUMN");
