@@ -258,9 +258,10 @@ namespace EditorHost
 
 		public ITextDocument Open (string path)
 		{
-			var directory = Path.GetFileName (Path.GetDirectoryName (Path.GetFullPath (path)));
+			var fullPath = Path.GetFullPath (path);
+			var directory = Path.GetFileName (Path.GetDirectoryName (fullPath));
 			var contentType = Get<IContentTypeRegistryService> ().GetContentType (directory.StartsWith ("layout", StringComparison.Ordinal) ? "AndroidLayoutXml" : "AndroidResourceXml");
-			var document = Get<ITextDocumentFactoryService> ().CreateAndLoadTextDocument (path, contentType);
+			var document = Get<ITextDocumentFactoryService> ().CreateAndLoadTextDocument (fullPath, contentType);
 			Get<AndroidDesignerService> ().OpenDocument (document);
 			return document;
 		}
