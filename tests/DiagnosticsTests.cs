@@ -58,6 +58,7 @@ namespace AndroidLayoutEditor.Tests
 		public void LintConfigurationOverridesSeverityAndIgnoresPaths ()
 		{
 			var project = new TestProject (("lint.xml", @"<lint>
+	<issue id=""HardcodedColor"" severity=""warning""/>
 	<issue id=""HardcodedColor"" severity=""error""/>
 	<issue id=""HardcodedSize""><ignore path=""res/layout/main.xml""/></issue>
 	<issue id=""MissingAndroidNamespace"" severity=""fatal""/>

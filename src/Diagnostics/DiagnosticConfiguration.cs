@@ -112,9 +112,9 @@ namespace Xamarin.AndroidDesigner.Diagnostics
 						var varName = element.Attribute ("name")?.Value;
 						var varValue = element.Attribute ("value")?.Value;
 						// Blank names or values are skipped; a name repeated within one issue
-						// makes the builder's Add throw.
+						// takes the later value.
 						if (!string.IsNullOrWhiteSpace (varName) && !string.IsNullOrWhiteSpace (varValue)) {
-							extraVariablesBuilder.Add (varName, varValue);
+							extraVariablesBuilder[varName] = varValue;
 						}
 					}
 				}

@@ -85,7 +85,7 @@ namespace Xamarin.AndroidDesigner.Diagnostics {
 
 		/// <summary>
 		/// Configurations with Unknown severity are left out entirely, leaving the analyzer's own
-		/// default in force.
+		/// default in force. If two configurations give an id a severity, the later one wins.
 		/// </summary>
 		Dictionary<string, DiagnosticSeverity> GetOverriddenSeverities (out HashSet<string> ignored)
 		{
@@ -97,7 +97,7 @@ namespace Xamarin.AndroidDesigner.Diagnostics {
 					if (config.Severity == DiagnosticSeverity.Ignore) {
 						ignored.Add (config.Id);
 					} else {
-						result.Add (config.Id, config.Severity);
+						result[config.Id] = config.Severity;
 					}
 				}
 			}
