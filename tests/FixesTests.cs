@@ -56,7 +56,7 @@ namespace AndroidLayoutEditor.Tests
 			Assert.Contains (@"<fragment android:name=""a.B"" android:id=""@+id/fragment1""/>", Fix (@"<fragment android:name=""a.B""/>", "fragment", "MissingId", "Add 'id' attribute"));
 			Assert.DoesNotContain ("MissingId", Ids (@"<fragment android:tag=""t""/>"));
 
-			Assert.Contains (@"<include layout=""@layout/a"" android:layout_width=""match_parent"" android:layout_height=""""/>", Fix (@"<include layout=""@layout/a"" android:layout_width=""match_parent""/>", "include", "IncludeLayoutParamsMissingHeight", "Add 'layout__height' attribute"));
+			Assert.Contains (@"<include layout=""@layout/a"" android:layout_width=""match_parent"" android:layout_height=""wrap_content""/>", Fix (@"<include layout=""@layout/a"" android:layout_width=""match_parent""/>", "include", "IncludeLayoutParamsMissingHeight", "Add 'layout__height' attribute"));
 			Assert.Contains ("IncludeLayoutParamsMissingWidthAndHeight", Ids (@"<include layout=""@layout/a"" android:layout_margin=""1dp""/>"));
 			Assert.DoesNotContain (Ids (@"<include layout=""@layout/a""/>"), id => id.StartsWith ("IncludeLayoutParams"));
 		}

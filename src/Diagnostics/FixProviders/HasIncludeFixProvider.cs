@@ -23,19 +23,18 @@ namespace Xamarin.AndroidDesigner.Diagnostics.FixProviders {
 		IEnumerable<DiagnosticFix> IDiagnosticFixProvider.GetFixesForDiagnostics (AndroidDesignerSession session, LayoutInfo layout, ImmutableArray<Diagnostic> diagnostics)
 		{
 			foreach (var diagnostic in diagnostics) {
-				// Each branch sets its layout_width and/or layout_height attributes to an empty
-				// string rather than a concrete size, yielding exactly one fix per recognised
-				// diagnostic.
+				// Each branch sets its missing size as the item fix does, width to match_parent
+				// and height to wrap_content, yielding exactly one fix per recognised diagnostic.
 				if (diagnostic.Info.Id == "IncludeLayoutParamsMissingWidthAndHeight") {
 					yield return DiagnosticFix.Create (diagnostic, "Add 'layout__width' and 'layout__height' attributes", AndroidXmlTransaction.Create ()
-						.SetAndroidAttributeValue ("layout_width", "")
-						.SetAndroidAttributeValue ("layout_height", ""));
+						.SetAndroidAttributeValue ("layout_width", "match_parent")
+						.SetAndroidAttributeValue ("layout_height", "wrap_content"));
 				} else if (diagnostic.Info.Id == "IncludeLayoutParamsMissingWidth") {
 					yield return DiagnosticFix.Create (diagnostic, "Add 'layout__width' attribute", AndroidXmlTransaction.Create ()
-						.SetAndroidAttributeValue ("layout_width", ""));
+						.SetAndroidAttributeValue ("layout_width", "match_parent"));
 				} else if (diagnostic.Info.Id == "IncludeLayoutParamsMissingHeight") {
 					yield return DiagnosticFix.Create (diagnostic, "Add 'layout__height' attribute", AndroidXmlTransaction.Create ()
-						.SetAndroidAttributeValue ("layout_height", ""));
+						.SetAndroidAttributeValue ("layout_height", "wrap_content"));
 				}
 			}
 		}
