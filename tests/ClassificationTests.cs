@@ -2,11 +2,14 @@
  * Classification as the editor gets it from the exported tagger: the classified spans of a
  * layout, resource references retagged as resource urls, colour swatches for literal colours and
  * for @color resources of the project (through a chain of references), their refresh after an
- * edit, resource text in resource files, and the Android colour order of the colour parse.
+ * edit, the tags of several requested ranges, the swatch property after its disposal, resource
+ * text in resource files, and the Android colour order of the colour parse.
  */
 using System.Linq;
 using Microsoft.VisualStudio.Text;
 using EditorHost;
+using Xamarin.AndroidDesigner.Editor;
+using Xamarin.AndroidDesigner.Editor.Classification;
 using Xamarin.Designer;
 using Xunit;
 
@@ -39,6 +42,28 @@ namespace AndroidLayoutEditor.Tests
 				"axml - attribute name b", "axml - delimiter =", "axml - attribute quotes \"", "axml - resource url @string/x", "axml - attribute quotes \"",
 				"axml - attribute name c", "axml - delimiter =", "axml - attribute quotes \"", "axml - resource url ?attr/y", "axml - attribute quotes \"",
 				"axml - delimiter />" }, Classified (project, buffer));
+		}
+
+		[Fact]
+		public void ASpanPastTheEndOfOneRequestedRangeIsTaggedInTheNext ()
+		{
+			var (project, buffer) = Open ("res/layout/main.xml", "<A  b=\"v\"/>");
+			project.Host.Classify (buffer);
+			var snapshot = buffer.CurrentSnapshot;
+			var ranges = new NormalizedSnapshotSpanCollection (new [] { new SnapshotSpan (snapshot, 0, 3), new SnapshotSpan (snapshot, 4, 1) });
+			var tagger = buffer.Properties.GetProperty<AndroidXmlClassifier> (typeof (AndroidXmlClassifier));
+			Assert.Equal (new [] { "<", "A", "b" }, tagger.GetTags (ranges).Select (t => t.Span.GetText ()));
+		}
+
+		[Fact]
+		public void ADisposedPropertyStillTakesValuesAndSubscribers ()
+		{
+			var property = new ObservableProperty<int> ();
+			var registration = property.Subscribe (v => { });
+			property.Dispose ();
+			registration.Dispose ();
+			property.Subscribe (v => { });
+			property.CurrentValue = 1;
 		}
 
 		[Fact]

@@ -326,6 +326,8 @@ namespace Xamarin.AndroidDesigner.Editor
 
             var targetShapshot = requestedRanges [0].Snapshot;
             using (var iterator = domainList.GetEnumerator ()) {
+                // An item that lies wholly past one range is kept for the next range.
+                bool pending = false;
                 foreach (var requestedRange in requestedRanges) {
                     if (!isNormalized)
                         iterator.Reset ();
@@ -333,7 +335,8 @@ namespace Xamarin.AndroidDesigner.Editor
                     var requestedEnd = requestedRange.Span.End;
 
                     bool hasIterator = true;
-                    while (hasIterator = iterator.MoveNext ()) {
+                    while (pending || (hasIterator = iterator.MoveNext ())) {
+                        pending = false;
                         var itematorItem = iterator.Current;
                         var intermediarySpan = spanGetter.Invoke (itematorItem);
                         // Items from another buffer cannot be translated, so they are skipped.
@@ -343,7 +346,8 @@ namespace Xamarin.AndroidDesigner.Editor
                         var translatedSpan = intermediarySpan.TranslateTo (targetShapshot, SpanTrackingMode.EdgeExclusive);
                         // Non-empty spans must intersect the range; empty spans, such as point
                         // markers, count when their position lies inside it.
-                        if ((translatedSpan.Length > 0 && requestedRange.IntersectsWith (translatedSpan)) || (translatedSpan.Length == 0 && requestedRange.Contains (translatedSpan.Start))) {
+                        var intersects = (translatedSpan.Length > 0 && requestedRange.IntersectsWith (translatedSpan)) || (translatedSpan.Length == 0 && requestedRange.Contains (translatedSpan.Start));
+                        if (intersects) {
                             var translatedSpanActual = translatedSpan;
                             // An item whose span was unchanged by translation and that already is
                             // a tag span is yielded as is, which avoids allocating a new TagSpan.
@@ -357,8 +361,10 @@ namespace Xamarin.AndroidDesigner.Editor
 
                         // Once an item reaches the end of this range, later items in ordered input
                         // lie beyond it, so scanning moves on to the next range.
-                        if (isNormalized && translatedSpan.Span.End >= requestedEnd)
+                        if (isNormalized && translatedSpan.Span.End >= requestedEnd) {
+                            pending = !intersects;
                             break;
+                        }
                     }
 
                     // An exhausted list cannot yield anything for later ranges in ordered mode, so

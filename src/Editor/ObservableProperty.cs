@@ -64,9 +64,9 @@ namespace Xamarin.AndroidDesigner.Editor
 
         public void Dispose ()
         {
-            // Swapping in null means a second Dispose finds nothing, so each observer gets
-            // OnCompleted at most once.
-            var os = Interlocked.Exchange (ref observers, null);
+            // Swapping in the empty list means a second Dispose finds nothing, so each observer
+            // gets OnCompleted at most once.
+            var os = Interlocked.Exchange (ref observers, ImmutableList<IObserver<T>>.Empty);
             if (os == null || os.Count == 0)
                 return;
 
