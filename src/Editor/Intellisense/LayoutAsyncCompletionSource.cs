@@ -266,8 +266,8 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 				CancellationToken token)
 		{
 			var engine = GetCompletionEngine (triggerLocation);
-			IList<ClassDescriptor> layouts = engine.GetElementCompletions (completeTag: true);
-			var builder = ImmutableArray.CreateBuilder<CompletionItem> (layouts.Count);
+			IList<ClassDescriptor> elements = engine.GetElementCompletions (completeTag: true);
+			var builder = ImmutableArray.CreateBuilder<CompletionItem> (elements.Count);
 
 			var template = ImmutableArray<TemplateItem>.Empty;
 			string endl = GetFormatPreferences (triggerLocation).EolMarker;
@@ -276,8 +276,8 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 			// A snippet needs the option on, a parent element, and layout params associated with
 			// the parent's class descriptor.
 			if (useSnippets && parent != null) {
-				var pc = parent?.Name;
-				var parentDescriptor = pc != null ? engine.GetClassDescriptor (pc) : null;
+				var parentName = parent?.Name;
+				var parentDescriptor = parentName != null ? engine.GetClassDescriptor (parentName) : null;
 				var parentLayoutParamsDescriptor = parentDescriptor?.GetAssociatedLayoutParams (engine);
 				if (parentLayoutParamsDescriptor != null) {
 					// Worked example: a current indent of 5 and an indent size of 4 give
@@ -297,18 +297,18 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 				}
 			}
 
-			foreach (ClassDescriptor layout in layouts) {
+			foreach (ClassDescriptor element in elements) {
 				Template templ = null;
 				if (useSnippets && !template.IsDefaultOrEmpty) {
 					// The snippet is offered only when no element is being edited or the element
 					// has no attributes yet. The template also receives whether the character
 					// after the caret is '>'.
 					if (currentElement == null || !currentElement.Attributes.Any ()) {
-						templ = new Template(layout.TagName + endl, template, "/>", followingChar == '>');
+						templ = new Template(element.TagName + endl, template, "/>", followingChar == '>');
 					}
 				}
 
-				builder.Add (CreateXmlCompletionItem (layout.TagName, null, templ, layout.Description, AndroidCompletionType.Plain, XmlCompletionType.Element));
+				builder.Add (CreateXmlCompletionItem (element.TagName, null, templ, element.Description, AndroidCompletionType.Plain, XmlCompletionType.Element));
 			}
 
 			if (GetOptionValue (triggerLocation, Options.UseLayoutIntelliCode.OptionKey)) {
@@ -337,9 +337,8 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 					var end = isLastAttribute ? "" : preferences.EolMarker;
 
 					var text = indent + prefix + ":" + attributeName + "=\"";
-					var end2 = "\"" + end;
 
-					return new TemplateItem (text, end2);
+					return new TemplateItem (text, "\"" + end);
 				}
 			}
 			// A default (IsDefault) item signals that the descriptor lacks this attribute.
@@ -427,9 +426,7 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 
 			var attributeDescriptor = GetCompletionEngine (triggerLocation).GetAttributeDescriptor (data, attributeData);
 
-			var items = await GetAttributeDescriptorValueCompletionsAsync (triggerLocation, data.ElementName, attributeDescriptor, token);
-
-			return items;
+			return await GetAttributeDescriptorValueCompletionsAsync (triggerLocation, data.ElementName, attributeDescriptor, token);
 		}
 
 		/// <summary>
@@ -439,23 +436,23 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 		/// </summary>
 		async Task AddElementSuggestionsAsync (ImmutableArray<CompletionItem>.Builder builder, IXmlElementSyntax parent, CancellationToken token)
 		{
-			string pc = parent?.Name;
-			if (pc == null) {
+			string parentName = parent?.Name;
+			if (parentName == null) {
 				return;
 			}
 
 			// The model keys on qualified class names, so bare tags are qualified: "LinearLayout"
 			// becomes "android.widget.LinearLayout", while "androidx.foo.Bar" stays as is.
-			if (pc.IndexOf ('.') == -1) {
-				pc = "android.widget." + pc;
+			if (parentName.IndexOf ('.') == -1) {
+				parentName = "android.widget." + parentName;
 			}
 
-			CompletionSuggestionProcessor lazyCsp = suggestionProcessorLoader?.GetIfCompleted ();
-			if (lazyCsp == null) {
+			CompletionSuggestionProcessor suggestionProcessor = suggestionProcessorLoader?.GetIfCompleted ();
+			if (suggestionProcessor == null) {
 				return;
 			}
 
-			foreach ((string tag, _) in await lazyCsp.GetTagCompletionSuggestionsAsync (pc, token)) {
+			foreach ((string tag, _) in await suggestionProcessor.GetTagCompletionSuggestionsAsync (parentName, token)) {
 				string label = tag;
 				// The prefix is stripped so the predicted tag matches the form that layouts use;
 				// the star text is what gets displayed, and the plain label is passed as the
@@ -478,8 +475,8 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 				ImmutableDictionary<string, string> existingAtts,
 				CancellationToken token)
 		{
-			CompletionSuggestionProcessor lazyCsp = suggestionProcessorLoader?.GetIfCompleted ();
-			if (lazyCsp == null) {
+			CompletionSuggestionProcessor suggestionProcessor = suggestionProcessorLoader?.GetIfCompleted ();
+			if (suggestionProcessor == null) {
 				return;
 			}
 
@@ -487,17 +484,17 @@ namespace Xamarin.AndroidDesigner.Editor.Intellisense
 			if (elementName.IndexOf ('.') == -1) {
 				elementName = "android.widget." + elementName;
 			}
-			var pc = element.Parent?.Name;
-			if (pc != null) {
-				if (pc.IndexOf ('.') == -1) {
-					pc = "android.widget." + pc;
+			var parentName = element.Parent?.Name;
+			if (parentName != null) {
+				if (parentName.IndexOf ('.') == -1) {
+					parentName = "android.widget." + parentName;
 				}
 				// The key joins the qualified parent and element with '~': a TextView inside a
 				// LinearLayout gives "android.widget.LinearLayout~android.widget.TextView".
-				elementName = pc + "~" + elementName;
+				elementName = parentName + "~" + elementName;
 			}
 
-			foreach ((string att, _) in await lazyCsp.GetAttributeCompletionSuggestionsAsync (elementName, existingAtts.Keys, existingAtts.Count - 1, token)) {
+			foreach ((string att, _) in await suggestionProcessor.GetAttributeCompletionSuggestionsAsync (elementName, existingAtts.Keys, existingAtts.Count - 1, token)) {
 				bool hasPrefix = att.IndexOf (':') != -1;
 				builder.Add (CreateXmlCompletionItem (" ★ " + att, att, null, "Intellicode predicted attribute", hasPrefix ? AndroidCompletionType.IdReference : AndroidCompletionType.Plain, XmlCompletionType.AttributeName));
 			}
