@@ -99,9 +99,7 @@ namespace Xamarin.AndroidDesigner.Editor
             var props = textBuffer.Properties;
             // One document instance per buffer: the property bag stores it under its type on the
             // first call and returns the same instance afterwards.
-            var res = props.GetOrCreateSingletonProperty (() => new VisualStudioXmlDocument (textBuffer));
-            return res;
-
+            return props.GetOrCreateSingletonProperty (() => new VisualStudioXmlDocument (textBuffer));
         }
 
         public static AndroidXmlDocument GetAndroidXmlDocument (this ITextBuffer textBuffer)
@@ -324,7 +322,7 @@ namespace Xamarin.AndroidDesigner.Editor
             if (requestedRanges.Count == 0 || domainList.Count == 0)
                 yield break;
 
-            var targetShapshot = requestedRanges [0].Snapshot;
+            var targetSnapshot = requestedRanges [0].Snapshot;
             using (var iterator = domainList.GetEnumerator ()) {
                 // An item that lies wholly past one range is kept for the next range.
                 bool pending = false;
@@ -337,25 +335,24 @@ namespace Xamarin.AndroidDesigner.Editor
                     bool hasIterator = true;
                     while (pending || (hasIterator = iterator.MoveNext ())) {
                         pending = false;
-                        var itematorItem = iterator.Current;
-                        var intermediarySpan = spanGetter.Invoke (itematorItem);
+                        var item = iterator.Current;
+                        var intermediarySpan = spanGetter.Invoke (item);
                         // Items from another buffer cannot be translated, so they are skipped.
-                        if (intermediarySpan.Snapshot.TextBuffer != targetShapshot.TextBuffer)
+                        if (intermediarySpan.Snapshot.TextBuffer != targetSnapshot.TextBuffer)
                             continue;
 
-                        var translatedSpan = intermediarySpan.TranslateTo (targetShapshot, SpanTrackingMode.EdgeExclusive);
+                        var translatedSpan = intermediarySpan.TranslateTo (targetSnapshot, SpanTrackingMode.EdgeExclusive);
                         // Non-empty spans must intersect the range; empty spans, such as point
                         // markers, count when their position lies inside it.
                         var intersects = (translatedSpan.Length > 0 && requestedRange.IntersectsWith (translatedSpan)) || (translatedSpan.Length == 0 && requestedRange.Contains (translatedSpan.Start));
                         if (intersects) {
-                            var translatedSpanActual = translatedSpan;
                             // An item whose span was unchanged by translation and that already is
                             // a tag span is yielded as is, which avoids allocating a new TagSpan.
-                            if (translatedSpanActual == intermediarySpan && itematorItem is ITagSpan<TTag> tagSpan) {
+                            if (translatedSpan == intermediarySpan && item is ITagSpan<TTag> tagSpan) {
                                 yield return tagSpan;
                             } else {
-                                var tagValue = tagGetter.Invoke (itematorItem);
-                                yield return new TagSpan<TTag> (translatedSpanActual, tagValue);
+                                var tagValue = tagGetter.Invoke (item);
+                                yield return new TagSpan<TTag> (translatedSpan, tagValue);
                             }
                         }
 

@@ -89,13 +89,8 @@ namespace Xamarin.AndroidDesigner.Editor.Classification
 
 		protected void TryUpdateClassificationFromChangeEvent (XmlDocumentChangeEventArgs e)
 		{
-			var xmlDoc = e.NewDocument;
-			var buffer = e.Content;
-			var snapshot = buffer.TryGetVsSnapshot ();
-			var changes = e.Changes;
-
 			// The task is not awaited; its faults go to IgnoreIfFaulted with this method's name.
-			TryUpdateClassificationsAsync (xmlDoc, snapshot, changes)
+			TryUpdateClassificationsAsync (e.NewDocument, e.Content.TryGetVsSnapshot (), e.Changes)
 				.IgnoreIfFaulted (nameof (TryUpdateClassificationFromChangeEvent));
 		}
 
@@ -121,14 +116,14 @@ namespace Xamarin.AndroidDesigner.Editor.Classification
 				return;
 			}
 
-			var index = 0;
+			var delta = 0;
 			foreach (var change in changes) {
 				// Each span starts at the change position shifted by the net growth of earlier
 				// changes and covers the larger of old and new length, so insertions and deletions
 				// are both invalidated. Example: changes (pos 10, len 2, new 5) then (pos 20, len
 				// 0, new 4) give spans 10..15 and 23..27.
-				var changedSpan = new SnapshotSpan (snapshot, new Span (change.Position + index, Math.Max (change.Length, change.NewLength)));
-				index += change.NewLength - change.Length;
+				var changedSpan = new SnapshotSpan (snapshot, new Span (change.Position + delta, Math.Max (change.Length, change.NewLength)));
+				delta += change.NewLength - change.Length;
 				TagsChanged?.Invoke (this, new SnapshotSpanEventArgs (changedSpan));
 			}
 		}
