@@ -100,7 +100,7 @@ namespace Xamarin.AndroidDesigner.Diagnostics
 							// Paths are written with forward slashes; converting them first makes
 							// them comparable to Windows layout paths.
 							if (Platform.IsWindows) {
-								path = path.Replace ('/', System.IO.Path.DirectorySeparatorChar);
+								path = path.Replace ('/', Path.DirectorySeparatorChar);
 							}
 							// Relative paths are anchored at the config file's folder, e.g. base
 							// C:\proj with "res/layout/main.xml" gives
@@ -134,12 +134,12 @@ namespace Xamarin.AndroidDesigner.Diagnostics
 		/// Maps lint severity words to designer severities: "error" and "fatal" both become Error,
 		/// and "ignore" becomes Suggestion.
 		/// </summary>
-		public static ImmutableDictionary<string, DiagnosticSeverity> ValidSeverities = ImmutableDictionary.ToImmutableDictionary (new Dictionary<string, DiagnosticSeverity> {
+		public static ImmutableDictionary<string, DiagnosticSeverity> ValidSeverities = new Dictionary<string, DiagnosticSeverity> {
 			{ "error", DiagnosticSeverity.Error },
 			{ "fatal", DiagnosticSeverity.Error },
 			{ "ignore", DiagnosticSeverity.Suggestion },
 			{ "informational", DiagnosticSeverity.Info },
 			{ "warning", DiagnosticSeverity.Warning },
-		});
+		}.ToImmutableDictionary ();
 	}
 }

@@ -15,20 +15,19 @@ namespace Xamarin.AndroidDesigner.Diagnostics
 	{
 		static readonly Dictionary<string, (DateTime LastWriteTime, ImmutableList<DiagnosticConfiguration> Configuration)> cachedDiagnostics = new Dictionary<string, (DateTime LastWriteTime, ImmutableList<DiagnosticConfiguration> Configuration)>();
 
-		public static ImmutableList<DiagnosticConfiguration> GetLatestConfigurationForDiagnosticFiles (ICollection<string> DiagnosticConfPaths)
+		public static ImmutableList<DiagnosticConfiguration> GetLatestConfigurationForDiagnosticFiles (ICollection<string> diagnosticConfPaths)
 		{
-			var validPaths = VerifyPaths (DiagnosticConfPaths);
+			var validPaths = VerifyPaths (diagnosticConfPaths);
 			if (!validPaths.Any ()) {
 				return ImmutableList<DiagnosticConfiguration>.Empty;
 			}
 
-			var diagnostics = MergeConfigurations (validPaths);
-			return diagnostics;
+			return MergeConfigurations (validPaths);
 		}
 
-		static ICollection<string> VerifyPaths(ICollection<string> DiagnosticConfPaths)
+		static ICollection<string> VerifyPaths(ICollection<string> diagnosticConfPaths)
 		{
-			return DiagnosticConfPaths.Where (path => !string.IsNullOrEmpty (path) && File.Exists (path)).ToImmutableList();
+			return diagnosticConfPaths.Where (path => !string.IsNullOrEmpty (path) && File.Exists (path)).ToImmutableList();
 		}
 
 		static ImmutableList<DiagnosticConfiguration> MergeConfigurations (ICollection<string> validPaths)

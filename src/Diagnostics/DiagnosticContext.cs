@@ -20,8 +20,8 @@ namespace Xamarin.AndroidDesigner.Diagnostics {
 
 		public DiagnosticContext (AndroidDesignerSession session, LayoutInfo layout)
 		{
-			Session = session ?? throw new ArgumentNullException ("session");
-			Layout = layout ?? throw new ArgumentNullException ("layout");
+			Session = session ?? throw new ArgumentNullException (nameof (session));
+			Layout = layout ?? throw new ArgumentNullException (nameof (layout));
 			// Read once here, so edits to the config file take effect only for contexts created
 			// afterwards.
 			currentConfiguration = DiagnosticConfigurationCache.GetLatestConfigurationForDiagnosticFiles (session.Project.DiagnosticConfPaths);

@@ -32,7 +32,7 @@ namespace Xamarin.AndroidDesigner.Diagnostics.Analyzers
 		/// Names of elements whose attributes are never checked here; the match is ordinal, so case
 		/// matters.
 		/// </summary>
-		static readonly ImmutableHashSet<string> ApplicableItems = ImmutableHashSet.Create (StringComparer.Ordinal,
+		static readonly ImmutableHashSet<string> ExemptItems = ImmutableHashSet.Create (StringComparer.Ordinal,
 			"include", "layout");
 
 		static void CheckForMissingAndroidNamespace (in AndroidItemActionContext analysisContext)
@@ -43,7 +43,7 @@ namespace Xamarin.AndroidDesigner.Diagnostics.Analyzers
 				// An attribute passes if its full name contains a colon or starts with android.
 				// For example, layout_width on a LinearLayout is reported and android:layout_width
 				// is not, while the bare layout attribute of an include is exempt.
-				if (attr.FullName.IndexOf (":", StringComparison.Ordinal) == -1 && !attr.FullName.StartsWith ("android.", StringComparison.Ordinal) && !ApplicableItems.Contains (item.Name))
+				if (attr.FullName.IndexOf (":", StringComparison.Ordinal) == -1 && !attr.FullName.StartsWith ("android.", StringComparison.Ordinal) && !ExemptItems.Contains (item.Name))
 					analysisContext.ReportDiagnostic (Diagnostic.CreateForAttributeName (MissingAndroidNamespace, analysisContext.Buffer, item, Xml.AttributeType.Untyped, attr.FullName));
 			}
 		}

@@ -52,8 +52,7 @@ namespace Xamarin.AndroidDesigner.Diagnostics.Analyzers
 			}
 			// Plain int parsing rejects decimals, so 16dp is flagged and 1.5dp is not; -4dp is
 			// also flagged, since only zero is exempt.
-			bool successfulParse = int.TryParse (endingless, out int size);
-			if (!successfulParse) {
+			if (!int.TryParse (endingless, out int size)) {
 				return false;
 			}
 			// Zero sizes such as 0dp and 0px are never reported.

@@ -19,18 +19,18 @@ namespace Xamarin.AndroidDesigner.Diagnostics.FixProviders
 			foreach (var diagnostic in diagnostics) {
 				if (diagnostic.Info.Id == "WebViewLayout") {
 					var span = diagnostic.Span;
-					// The element at the diagnostic's start offset is looked up first. Its Parent,
-					// held in heightItem, is then passed to DiagnosticFix.Create as the element
-					// the transaction edits.
-					var widthItem = layout.Root.FindItemAtPosition (span.Start);
-					var heightItem = widthItem.Parent;
+					// The element at the diagnostic's start offset is looked up first. Its Parent
+					// is then passed to DiagnosticFix.Create as the element the transaction
+					// edits.
+					var item = layout.Root.FindItemAtPosition (span.Start);
+					var parent = item.Parent;
 
 					yield return DiagnosticFix.Create (diagnostic,
 						"Change parent width/height to 'match__parent'",
 						Xml.AndroidXmlTransaction.Create ()
 							.SetAndroidAttributeValue ("layout_width", "match_parent")
 							.SetAndroidAttributeValue ("layout_height", "match_parent"),
-						heightItem,
+						parent,
 						DiagnosticFixPriority.Medium
 					);
 				}

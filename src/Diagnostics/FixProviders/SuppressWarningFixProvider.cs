@@ -20,13 +20,13 @@ namespace Xamarin.AndroidDesigner.Diagnostics.FixProviders
 			foreach (var diagnostic in diagnostics) {
 				var span = diagnostic.Span;
 				var item = layout.Root.FindItemAtPosition (span.Start);
-				var warningString = item.GetAttributeValue (AttributeType.Tools, "ignore");
+				var ignoredIds = item.GetAttributeValue (AttributeType.Tools, "ignore");
 				// IDs are comma-joined onto any existing list: ignore="HardcodedColor" plus
 				// DuplicateIDs gives "HardcodedColor,DuplicateIDs". With no attribute present, the
 				// ID stands alone.
-				warningString = warningString != null ? warningString + "," + diagnostic.Info.Id : diagnostic.Info.Id;
+				ignoredIds = ignoredIds != null ? ignoredIds + "," + diagnostic.Info.Id : diagnostic.Info.Id;
 				yield return DiagnosticFix.Create (diagnostic, "Suppress this warning", AndroidXmlTransaction.Create ()
-					.SetAttributeValue (AttributeType.Tools, "ignore", warningString), DiagnosticFixPriority.None);
+					.SetAttributeValue (AttributeType.Tools, "ignore", ignoredIds), DiagnosticFixPriority.None);
 			}
 		}
 	}
