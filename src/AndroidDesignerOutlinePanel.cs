@@ -62,12 +62,12 @@ namespace Xamarin.AndroidDesigner
 
 				if (position == RowDropPosition.Into) {
 					// For a move, HasAncestor must find no dragged id for the target row.
-					if (item is ViewGroup && (!canMove || !System.Linq.Enumerable.Any(data.ItemIds, dragid => HasAncestor (Wrap (item), dragid))) && item.CanDrop) {
+					if (item is ViewGroup && (!canMove || !data.ItemIds.Any (dragid => HasAncestor (Wrap (item), dragid))) && item.CanDrop) {
 						e.AllowedAction = e.Action;
 						return;
 					}
 				} else if (item.Parent != null) {
-					if (!canMove || !System.Linq.Enumerable.Any(data.ItemIds, dragid => HasAncestor (Wrap (item.Parent), dragid))) {
+					if (!canMove || !data.ItemIds.Any (dragid => HasAncestor (Wrap (item.Parent), dragid))) {
 						if (item.Parent.CanDrop) {
 							e.AllowedAction = e.Action;
 							return;
@@ -112,8 +112,7 @@ namespace Xamarin.AndroidDesigner
 						var index = item.Parent.Children.IndexOf (item);
 						if (index != -1) {
 							// For example, dropping after the child at index 2 inserts at index 3.
-							var newIndex = index + 1;
-							newId = item.Parent.DropChild (newIndex, element);
+							newId = item.Parent.DropChild (index + 1, element);
 						}
 					}
 					if (newId != null) {

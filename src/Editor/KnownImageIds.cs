@@ -19,9 +19,9 @@ namespace Xamarin.AndroidDesigner.Editor
         /// Each ImageId is created once, when the class initializes, and the same value is returned
         /// on every read.
         /// </summary>
-        public static ImageId XMLAttribute { get; } = new ImageId (KnownImageIds.ImageCatalogGuid, KnownImageIds.XMLAttributeId);
-        public static ImageId XMLElement { get; } = new ImageId (KnownImageIds.ImageCatalogGuid, KnownImageIds.XMLElementId);
-        public static ImageId LocalResources { get; } = new ImageId (KnownImageIds.ImageCatalogGuid, KnownImageIds.LocalResourcesId);
-        public static ImageId SystemResources { get; } = new ImageId (KnownImageIds.ImageCatalogGuid, KnownImageIds.SystemResourcesId);
+        public static ImageId XMLAttribute { get; } = new ImageId (ImageCatalogGuid, XMLAttributeId);
+        public static ImageId XMLElement { get; } = new ImageId (ImageCatalogGuid, XMLElementId);
+        public static ImageId LocalResources { get; } = new ImageId (ImageCatalogGuid, LocalResourcesId);
+        public static ImageId SystemResources { get; } = new ImageId (ImageCatalogGuid, SystemResourcesId);
     }
 }
