@@ -10,7 +10,7 @@ namespace Xamarin.AndroidDesigner
 {
 	public class AndroidDesignerOutlinePanelDataSource : DesignerSurfaceOutlinePanelDatasource
 	{
-		AndroidDesignerSession Session {
+		new AndroidDesignerSession Session {
 			get { return (AndroidDesignerSession)base.Session; }
 		}
 
