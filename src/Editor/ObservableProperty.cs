@@ -67,7 +67,7 @@ namespace Xamarin.AndroidDesigner.Editor
             // Swapping in the empty list means a second Dispose finds nothing, so each observer
             // gets OnCompleted at most once.
             var os = Interlocked.Exchange (ref observers, ImmutableList<IObserver<T>>.Empty);
-            if (os == null || os.Count == 0)
+            if (os.Count == 0)
                 return;
 
             foreach (var o in os) {
